@@ -1,0 +1,7 @@
+namespace Esir.Api.Sdc
+{
+    public class Attention
+    {
+        public string ATT { get; set; }
+    }
+}

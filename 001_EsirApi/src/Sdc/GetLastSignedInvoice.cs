@@ -1,0 +1,7 @@
+namespace Esir.Api.Sdc
+{
+    public class GetLastSignedInvoice
+    {
+        public string RequestId { get; set; }
+    }
+}

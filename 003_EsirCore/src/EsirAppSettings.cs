@@ -1,0 +1,16 @@
+using System.Text.Json.Serialization;
+
+namespace Esir.Core
+{
+
+
+	public class EsirAppSettings
+	{
+		public string DBPath { get; set; }
+	}
+
+
+
+
+
+}

@@ -1,0 +1,43 @@
+using Esir.Api;
+
+namespace Esir.Core;
+
+public class EsirSettings
+{
+    public string LogPath { get; set; }
+
+    public EsirLogLevel LogLevel { get; set; } = EsirLogLevel.INFO;
+
+    public bool FileModeEnabled { get; set; } = false;
+
+    public string InputFolder { get; set; } = Path.Combine(Path.GetTempPath(), "EsirPlus", "Input");
+
+    public string OutputFolder { get; set; } = Path.Combine(Path.GetTempPath(), "EsirPlus", "Output");
+
+    public int FileProcessingInterval { get; set; } = 2;
+    public string SdcServiceHost { get; set; } = "localhost";
+
+    public int SdcServicePort { get; set; } = 7500;
+    public SdcType SdcType { get; set; } = SdcType.IREX;
+    public string VsdcServiceUrl { get; set; }
+
+    public string VsdcPac { get; set; }
+    public string VsdcCertificateThumb { get; set; }
+    public int Port { get; set; } = 7550;
+
+    public string PrintingServiceHost { get; set; } = "localhost";
+    public int PrintingServicePort { get; set; } = 7560;
+
+    public PrinterType PrinterType { get; set; }
+    public string PrinterName { get; set; }
+    public string TextAfter { get; set; }
+    public string TextBefore { get; set; }
+    public bool UseTemplate { get; set; }
+
+    /// <summary>
+    /// Turn on automatic cash registry kick out after fiscalize receipt
+    /// </summary>
+    public bool AutoCashDrawerKickOut { get; set; }
+
+    public bool AppendCodeToEsirItemName { get; set; } = false;
+}

@@ -1,0 +1,6 @@
+namespace Esir.Core;
+
+public interface IEsirQrCodeGenerator
+{
+    byte[] CreateQRCode(string verificationUrl);
+}

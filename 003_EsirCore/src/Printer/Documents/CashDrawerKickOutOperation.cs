@@ -1,0 +1,12 @@
+namespace Esir.Core.Printer.Documents
+{
+    /// <summary>
+    /// Marker operation with no data. Only its type name reaches the JSON.
+    /// </summary>
+    public class CashDrawerKickOutOperation : TextDocumentOperation
+    {
+        public CashDrawerKickOutOperation()
+        {
+        }
+    }
+}
