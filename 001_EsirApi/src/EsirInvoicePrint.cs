@@ -1,7 +1,5 @@
 using Esir.Api.Sdc;
 using System.Collections.Generic;
-using Esir.Api.Helpers;
-using Esir.Api.Util;
 using System.ComponentModel.DataAnnotations;
 using Esir.Api.Taxes;
 

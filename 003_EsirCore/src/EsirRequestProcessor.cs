@@ -887,10 +887,10 @@ namespace Esir.Core
             var printers = new List<PrinterInfo>();
             switch (printerType)
             {
-                case PrinterType.Fiscal:
+                case PrinterType.PosPrinter:
                     printers.AddRange(await _PrintingService.GetPrinters());
                     break;
-                case PrinterType.Default:
+                case PrinterType.Standard:
                     printers.AddRange(_Printer.GetPrinters());
                     break;
             };
@@ -920,7 +920,7 @@ namespace Esir.Core
             // reaches the printer.
             var printerName = string.IsNullOrEmpty(white) ? "Default" : white;
             _Logger.LogDebug($"Printing invoice {invoice.InvoiceNumber} on printer {esirSettings.PrinterType} ({printerName})");
-            if (esirSettings.PrinterType == PrinterType.Default)
+            if (esirSettings.PrinterType == PrinterType.Standard)
             {
                 var pdf = _ReportGenerator.GeneratePdfInvoice(presenter.Data);
                 _Printer?.PrintPdf(pdf, white);
@@ -982,7 +982,7 @@ namespace Esir.Core
             var esirSettings = _EsirSettingsService.GetSettings();
             var printerName = esirSettings?.PrinterName?.Trim();
             report.DateFrom = date;
-            if (esirSettings.PrinterType == PrinterType.Default)
+            if (esirSettings.PrinterType == PrinterType.Standard)
             {
                 var presenter = new EsirPrintPresenter(report);
                 var pdfReport = _ReportGenerator.GeneratePdfPrintReport(presenter.Data);
@@ -1011,7 +1011,7 @@ namespace Esir.Core
             // DateFrom must be set; .Value throws InvalidOperationException when it is null.
             periodicReport.DateFrom = periodicDate.DateFrom.Value;
             periodicReport.DateTo = periodicDate.DateTo;
-            if (esirSettings.PrinterType == PrinterType.Default)
+            if (esirSettings.PrinterType == PrinterType.Standard)
             {
                 var presenter = new EsirPrintPresenter(periodicReport);
                 var pdfReport = _ReportGenerator.GeneratePdfPrintReport(presenter.Data);
@@ -1041,7 +1041,7 @@ namespace Esir.Core
             report.DateFrom = cashierFilter.DateFrom.Value;
             report.DateTo = cashierFilter.DateTo;
             report.Cashier = cashierFilter.CashierName;
-            if (esirSettings.PrinterType == PrinterType.Default)
+            if (esirSettings.PrinterType == PrinterType.Standard)
             {
                 var presenter = new EsirPrintPresenter(report);
                 var pdfReport = _ReportGenerator.GeneratePdfPrintReport(presenter.Data);
@@ -1094,7 +1094,7 @@ namespace Esir.Core
             // transaction. Example: items 1200.00, payments 500.00, advance 800.00 give 100.00
             // back.
             if (invoicePreview.AdvancedPaymentAmount.HasValue
-                && invoicePreview.TransactionType != TransactionType.Advance)
+                && invoicePreview.InvoiceType != InvoiceType.Advance)
             {
                 invoicePreview.TotalReturnAmount = invoicePreview.AdvancedPaymentAmount.GetValueOrDefault() + totalPaymentsAmount - totalItemsAmount;
             }
@@ -1164,7 +1164,7 @@ namespace Esir.Core
                 .Select(item => new
                 {
                     item.Key.Name,
-                    Quantity = item.Sum(x => x.TransactionType == TransactionType.Regular ? x.Quantity : -x.Quantity),
+                    Quantity = item.Sum(x => x.TransactionType == TransactionType.Sale ? x.Quantity : -x.Quantity),
                     item.Key.Code,
                     item.Key.UnitPrice
                 }).ToList();
@@ -1195,7 +1195,7 @@ namespace Esir.Core
         public async Task CashDrawerKickOut()
         {
             var esirSettings = _EsirSettingsService.GetSettings();
-            if(esirSettings.PrinterType == PrinterType.Fiscal)
+            if(esirSettings.PrinterType == PrinterType.PosPrinter)
             {
                 _Logger.LogInformation("Cash Drawer Kick-Out");
                 var white = esirSettings?.PrinterName?.Trim();

@@ -18,7 +18,7 @@ public class EsirSettings
     public string SdcServiceHost { get; set; } = "localhost";
 
     public int SdcServicePort { get; set; } = 7500;
-    public SdcType SdcType { get; set; } = SdcType.IREX;
+    public SdcType SdcType { get; set; } = SdcType.ESDC;
     public string VsdcServiceUrl { get; set; }
 
     public string VsdcPac { get; set; }

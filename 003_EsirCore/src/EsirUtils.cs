@@ -15,7 +15,7 @@ namespace Esir.Core
 			return invoiceType switch
 			{
 				InvoiceType.Normal => "NORMAL",
-				InvoiceType.Proforma => "PROFORMA",
+				InvoiceType.ProForma => "PROFORMA",
 				InvoiceType.Copy => "COPY",
 				InvoiceType.Training => "TRAINING",
 				InvoiceType.Advance => "ADVANCE",

@@ -201,7 +201,7 @@ public class FileProcessorService : IFileProcessorService
                                     // A drawer kick-out is only sent when the printer type is
                                     // Invoice. Otherwise a failure response is written, and the
                                     // request is still moved to output.
-                                    if (settings.PrinterType == Esir.Api.PrinterType.Invoice)
+                                    if (settings.PrinterType == Esir.Api.PrinterType.PosPrinter)
                                     {
                                         _Logger.LogDebug("Request 'CashDrawerKickOut' received");
 

@@ -225,7 +225,7 @@ namespace Esir.Core
 
             // Refunds and credit/debit invoices must reference an earlier document, whose format
             // is checked next.
-            if (request.TransactionType == TransactionType.Refund || request.InvoiceType == InvoiceType.CreditDebit)
+            if (request.TransactionType == TransactionType.Refund)
             {
                 if (string.IsNullOrEmpty(request.ReferentDocumentNumber))
                 {

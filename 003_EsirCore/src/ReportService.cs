@@ -88,7 +88,7 @@ namespace Esir.Core
 
             foreach (var invoice in invoices)
             {
-                bool isSale = invoice.TransactionType == TransactionType.INVOICE;
+                bool isSale = invoice.TransactionType == TransactionType.Sale;
                 decimal invAdvPaymentAmount = 0;
                 bool isRefundAdvanceRefund = false;
                 decimal refundAdvaceRefundAmount = 0;
@@ -98,20 +98,20 @@ namespace Esir.Core
 
                 // Only regular invoices carry an applied advance. Advance-payment invoices
                 // contribute 0.
-                if (invoice.InvoiceType == InvoiceType.REGULAR)
+                if (invoice.InvoiceType == InvoiceType.Normal)
                 {
                     invAdvPaymentAmount = invoice.AdvancedPaymentAmount.GetValueOrDefault();
                 }
 
                 // A fiscal credit note that references another fiscal credit note is a refund of a
                 // refund. Its amount is the referenced note's TotalAmount, not this invoice's.
-                if (invoice.TransactionType == TransactionType.CREDIT_NOTE_FISCAL && !string.IsNullOrEmpty(invoice.ReferentDocumentNumber))
+                if (invoice.TransactionType == TransactionType.Refund && !string.IsNullOrEmpty(invoice.ReferentDocumentNumber))
                 {
                     refInvoice = await _PersistanceService.GetEsirInvoiceByInvoiceNumber(invoice.ReferentDocumentNumber);
                     if (refInvoice != null)
                     {
-                        isRefundAdvanceRefund = refInvoice.TransactionType == TransactionType.CREDIT_NOTE_FISCAL && refInvoice.InvoiceType == InvoiceType.ADVANCE_PAYMENT;
-                        isRefundNormalRefund = refInvoice.TransactionType == TransactionType.CREDIT_NOTE_FISCAL && refInvoice.InvoiceType == InvoiceType.REGULAR;
+                        isRefundAdvanceRefund = refInvoice.TransactionType == TransactionType.Refund && refInvoice.InvoiceType == InvoiceType.Advance;
+                        isRefundNormalRefund = refInvoice.TransactionType == TransactionType.Refund && refInvoice.InvoiceType == InvoiceType.Normal;
 
                         if (isRefundAdvanceRefund)
                         {
@@ -216,7 +216,7 @@ namespace Esir.Core
             // For example, paid 120, advance 30, total 100 gives 50.
             totalRealization = totalPaidAmount + totalAdvPaymentAmount - totalAmount;
 
-            paymentTypesTotalAmountDict[PaymentType.CASH] -= totalRealization;
+            paymentTypesTotalAmountDict[PaymentType.Cash] -= totalRealization;
 
             // Header data comes from the first invoice. All header fields are null when there are
             // no invoices.
@@ -281,8 +281,8 @@ namespace Esir.Core
                 // this one.
                 refundNormalRefundAmount = 0;
                 refundAdvaceRefundAmount = 0;
-                bool isSale = invoice.TransactionType == TransactionType.INVOICE;
-                bool isInvoiceTypeNormal = invoice.InvoiceType == InvoiceType.REGULAR;
+                bool isSale = invoice.TransactionType == TransactionType.Sale;
+                bool isInvoiceTypeNormal = invoice.InvoiceType == InvoiceType.Normal;
                 bool isRefundAdvanceRefund = false;
                 bool isRefundNormalRefund = false;
                 decimal totalRefund = 0;
@@ -302,9 +302,9 @@ namespace Esir.Core
                     refInvoice = await _PersistanceService.GetEsirInvoiceByInvoiceNumber(invoice.ReferentDocumentNumber);
                     if (refInvoice != null)
                     {
-                        isRefundAdvanceRefund = refInvoice.TransactionType == TransactionType.CREDIT_NOTE_FISCAL && refInvoice.InvoiceType == InvoiceType.ADVANCE_PAYMENT && invoice.TransactionType == TransactionType.CREDIT_NOTE_FISCAL;
+                        isRefundAdvanceRefund = refInvoice.TransactionType == TransactionType.Refund && refInvoice.InvoiceType == InvoiceType.Advance && invoice.TransactionType == TransactionType.Refund;
 
-                        isRefundNormalRefund = refInvoice.TransactionType == TransactionType.CREDIT_NOTE_FISCAL && refInvoice.InvoiceType == InvoiceType.REGULAR && invoice.TransactionType == TransactionType.CREDIT_NOTE_FISCAL;
+                        isRefundNormalRefund = refInvoice.TransactionType == TransactionType.Refund && refInvoice.InvoiceType == InvoiceType.Normal && invoice.TransactionType == TransactionType.Refund;
 
                         if (isRefundAdvanceRefund)
                         {
@@ -361,7 +361,7 @@ namespace Esir.Core
                         totalSaleAmount += invoice.TotalAmount;
                         eirDetailedReport.AdvanceRealization += invAdvPaymentAmount;
                     }
-                    else if (invoice.InvoiceType == InvoiceType.ADVANCE_PAYMENT)
+                    else if (invoice.InvoiceType == InvoiceType.Advance)
                     {
                         eirDetailedReport.AdvanceSale += invoice.TotalAmount;
                         totalAdvanceSaleAmount += invoice.TotalAmount;
@@ -430,7 +430,7 @@ namespace Esir.Core
             // example, paid 500, advances 200, turnover 600 takes 100 off cash.
             var totalRealization = totalPaidSaleAmount + totalAdvPaymentAmount - totalSaleAmount;
 
-            paymentInfocashType = paymentInfos.FirstOrDefault(p => p.PaymentType == PaymentType.CASH);
+            paymentInfocashType = paymentInfos.FirstOrDefault(p => p.PaymentType == PaymentType.Cash);
 
             if (paymentInfocashType != null)
             {
@@ -441,7 +441,7 @@ namespace Esir.Core
             // cash entry.
             var advRealization = totalPaidAdvanceSaleAmount - totalAdvanceSaleAmount;
 
-            advPaymentInfocashType = advPaymentInfos.FirstOrDefault(p => p.PaymentType == PaymentType.CASH);
+            advPaymentInfocashType = advPaymentInfos.FirstOrDefault(p => p.PaymentType == PaymentType.Cash);
 
             if (advPaymentInfocashType != null)
             {
@@ -513,7 +513,7 @@ namespace Esir.Core
         /// </summary>
         private static void SetPaymentTypeInfo(decimal invAdvPaymentAmount, List<PaymentTypeInfo> paymentInfos, EsirInvoice invoice, bool isSale, bool isRefundRefund, EsirInvoicePayments payment)
         {
-            var advance = invoice.InvoiceType == InvoiceType.ADVANCE_PAYMENT;
+            var advance = invoice.InvoiceType == InvoiceType.Advance;
 
             var paymentIfo = paymentInfos.FirstOrDefault(i => i.PaymentType == payment.PaymentType);
 
@@ -540,12 +540,12 @@ namespace Esir.Core
                     adv.SaleAmount = paymentIfo.SaleAmount;
                     adv.RefundAmount -= invoice.TotalAmount;
                 }
-                else if (invoice.InvoiceType == InvoiceType.REGULAR)
+                else if (invoice.InvoiceType == InvoiceType.Normal)
                 {
                     adv.SaleAmount = isSale ? paymentIfo.SaleAmount + payment.Amount : paymentIfo.SaleAmount;
                     adv.RefundAmount = !isSale ? paymentIfo.RefundAmount + payment.Amount : paymentIfo.RefundAmount;
                 }
-                else if (invoice.InvoiceType == InvoiceType.ADVANCE_PAYMENT)
+                else if (invoice.InvoiceType == InvoiceType.Advance)
                 {
                     // Advance sales add the invoice TotalAmount, not the payment amount. Any
                     // existing RefundAmount is reset to 0.

@@ -22,7 +22,7 @@ public class SdcApiCalls : ISdcApiCalls
     {
         get
         {
-            if (_Settings.SdcType == SdcType.IREX)
+            if (_Settings.SdcType == SdcType.ESDC)
             {
                 return $"http://{_Settings?.SdcServiceHost}:{_Settings?.SdcServicePort}";
             }

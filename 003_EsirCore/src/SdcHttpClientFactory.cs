@@ -26,7 +26,7 @@ public class SdcHttpClientFactory : ISdcHttpClientFactory
     }
     public HttpClient CreateClient(SdcType sdcType)
     {
-        if (sdcType == SdcType.IREX)
+        if (sdcType == SdcType.ESDC)
         {
             _HttpClient = _HttpClientFactory.CreateClient("sdcServer");
             _CertificateThumb = "";

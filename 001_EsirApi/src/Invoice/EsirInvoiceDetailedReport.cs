@@ -1,4 +1,3 @@
-using Esir.Api.Helpers;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using Esir.Api.Sdc;
-using Esir.Api.Util;
 using System.Collections.Generic;
 
 namespace Esir.Api.Invoice

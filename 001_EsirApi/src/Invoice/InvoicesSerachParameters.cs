@@ -1,4 +1,3 @@
-using Esir.Api.Helpers;
 
 namespace Esir.Api.Invoice
 {

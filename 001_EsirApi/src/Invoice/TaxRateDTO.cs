@@ -1,5 +1,4 @@
 using Esir.Api.Sdc;
-using Esir.Api.Util;
 
 namespace Esir.Api.Invoice
 {

@@ -37,7 +37,7 @@ namespace Esir.Core.Printer
         {
             // Only NORMAL and ADVANCED_INVOICE count as fiscal. PRO_FORMA, COPY and TRAINING print
             // the non-fiscal banner both above and below the receipt.
-            var fiscal = esirInvoice.InvoiceType == InvoiceType.NORMAL || esirInvoice.InvoiceType == InvoiceType.ADVANCED_INVOICE;
+            var fiscal = esirInvoice.InvoiceType == InvoiceType.Normal || esirInvoice.InvoiceType == InvoiceType.Advance;
 
             var sdcDateTime = esirInvoice.SdcDateTime;
             // When the date string does not parse under the current culture, it is printed exactly
@@ -78,9 +78,9 @@ namespace Esir.Core.Printer
                 StartInvoiceText = fiscal ? FISCAL_INVOICE_TEXT : NOT_FISCAL_INVOICE_TEXT,
                 EndInvoiceText = fiscal ? FISCAL_INVOICE_END_TEXT : NOT_FISCAL_INVOICE_TEXT,
                 BuyerCostCenterId = esirInvoice.BuyerCostCenterId,
-                BuyerCostCenterIdVisible = !String.IsNullOrEmpty(esirInvoice.BuyerCostCenterId) && esirInvoice.InvoiceType == InvoiceType.NORMAL && esirInvoice.TransactionType == TransactionType.SALE,
+                BuyerCostCenterIdVisible = !String.IsNullOrEmpty(esirInvoice.BuyerCostCenterId) && esirInvoice.InvoiceType == InvoiceType.Normal && esirInvoice.TransactionType == TransactionType.Sale,
                 BuyerId = esirInvoice.BuyerId,
-                BuyerIdVisible = (!String.IsNullOrEmpty(esirInvoice.BuyerId) && esirInvoice.TransactionType != TransactionType.REFUND) || esirInvoice.TransactionType == TransactionType.REFUND,
+                BuyerIdVisible = (!String.IsNullOrEmpty(esirInvoice.BuyerId) && esirInvoice.TransactionType != TransactionType.Refund) || esirInvoice.TransactionType == TransactionType.Refund,
                 Items = InitItems(esirInvoice.TransactionType, esirInvoice.Items),
                 Payments = InitPayments(esirInvoice.Payment),
                 Taxes = InitTaxes(esirInvoice.TaxItems),
@@ -89,7 +89,7 @@ namespace Esir.Core.Printer
                 ReferentDocumentDateTime = esirInvoice.ReferentDocumentDateTime == null ? null : esirInvoice.ReferentDocumentDateTime.Value.ToString("dd.MM.yyyy. HH:mm:ss"),
                 ReferentDocumentNumber = esirInvoice.ReferentDocumentNumber,
                 TotalReturnAmount = CalculateTotalReturnAmount(esirInvoice),
-                IsSale = esirInvoice.TransactionType == TransactionType.SALE
+                IsSale = esirInvoice.TransactionType == TransactionType.Sale
             };
         }
 
@@ -99,9 +99,9 @@ namespace Esir.Core.Printer
         /// </summary>
         private bool SetBuyerSignatureVisible(EsirInvoice esirInvoice)
         {
-            if (esirInvoice.InvoiceType == InvoiceType.COPY && esirInvoice.TransactionType == TransactionType.REFUND)
+            if (esirInvoice.InvoiceType == InvoiceType.Copy && esirInvoice.TransactionType == TransactionType.Refund)
             {
-                return esirInvoice.Payment.Any(x => x.PaymentType == PaymentType.CASH);
+                return esirInvoice.Payment.Any(x => x.PaymentType == PaymentType.Cash);
             }
             return false;
         }
@@ -113,7 +113,7 @@ namespace Esir.Core.Printer
         /// </summary>
         private decimal CalculateTotalReturnAmount(EsirInvoice esirInvoice)
         {
-            if (esirInvoice.AdvancedPaymentAmount != null && esirInvoice.TransactionType != TransactionType.REFUND)
+            if (esirInvoice.AdvancedPaymentAmount != null && esirInvoice.TransactionType != TransactionType.Refund)
             {
                 return esirInvoice.AdvancedPaymentAmount.Value + CalculatePaidAmount(esirInvoice.Payment) - CalculateItemsAmount(esirInvoice.Items);
             }
@@ -129,18 +129,18 @@ namespace Esir.Core.Printer
         {
             string prefix = invoiceType switch
             {
-                InvoiceType.NORMAL => "PROMET",
-                InvoiceType.PRO_FORMA => "PREDRAČUN",
-                InvoiceType.COPY => "KOPIJA",
-                InvoiceType.TRAINING => "OBUKA",
-                InvoiceType.ADVANCED_INVOICE => "AVANS",
+                InvoiceType.Normal => "PROMET",
+                InvoiceType.ProForma => "PREDRAČUN",
+                InvoiceType.Copy => "KOPIJA",
+                InvoiceType.Training => "OBUKA",
+                InvoiceType.Advance => "AVANS",
                 _ => throw new NotImplementedException()
             };
 
             string sufix = transactionType switch
             {
-                TransactionType.SALE => "PRODAJA",
-                TransactionType.REFUND => "REFUNDACIJA",
+                TransactionType.Sale => "PRODAJA",
+                TransactionType.Refund => "REFUNDACIJA",
                 _ => throw new NotImplementedException()
             };
 
@@ -259,7 +259,7 @@ namespace Esir.Core.Printer
                     MeasurementUnit = item.MeasurementUnit,
                     Name = name,
                     Quantity = item.Quantity,
-                    TotalAmount = transactionType == TransactionType.REFUND ? -item.TotalAmount : item.TotalAmount,
+                    TotalAmount = transactionType == TransactionType.Refund ? -item.TotalAmount : item.TotalAmount,
                     UnitPrice = item.UnitPrice,
                     Labels = String.Join(",", item.Labels.Select(x => x.Label))
                 });

@@ -104,7 +104,6 @@ namespace Esir.Client.Pages
             // combination may only point at its own invoice type.
             if (InvoiceType == InvoiceType.Normal && TransactionType == TransactionType.Sale)
             {
-                invoiceTypeParams.Add((int)InvoiceType.Voucher);
                 invoiceTypeParams.Add((int)InvoiceType.Advance);
                 invoiceTypeParams.Add((int)InvoiceType.Normal);
 

@@ -19,16 +19,16 @@ namespace Esir.Client.Pages
         /// transaction type pair; the calling screen reads that pair, so keep it matched to the
         /// button label.
         /// </summary>
-        void PrometOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Promet", InvoiceType = InvoiceType._Normal, TransactionType = TransactionType._Sale }));
-        void PrometRefOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Promet refundacija", InvoiceType = InvoiceType._Normal, TransactionType = TransactionType._Refund }));
-        void PredracunOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Predračun", InvoiceType = InvoiceType._Proforma, TransactionType = TransactionType._Sale }));
-        void PredracunRefOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Predračun refundacija", InvoiceType = InvoiceType._Proforma, TransactionType = TransactionType._Refund }));
-        void ObukaOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Obuka", InvoiceType = InvoiceType._Training, TransactionType = TransactionType._Sale }));
-        void ObukaRefOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Obuka refundacija", InvoiceType = InvoiceType._Training, TransactionType = TransactionType._Refund }));
-        void AvansOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Avans", InvoiceType = InvoiceType._Advance, TransactionType = TransactionType._Sale }));
+        void PrometOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Promet", InvoiceType = InvoiceType.Normal, TransactionType = TransactionType.Sale }));
+        void PrometRefOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Promet refundacija", InvoiceType = InvoiceType.Normal, TransactionType = TransactionType.Refund }));
+        void PredracunOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Predračun", InvoiceType = InvoiceType.ProForma, TransactionType = TransactionType.Sale }));
+        void PredracunRefOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Predračun refundacija", InvoiceType = InvoiceType.ProForma, TransactionType = TransactionType.Refund }));
+        void ObukaOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Obuka", InvoiceType = InvoiceType.Training, TransactionType = TransactionType.Sale }));
+        void ObukaRefOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Obuka refundacija", InvoiceType = InvoiceType.Training, TransactionType = TransactionType.Refund }));
+        void AvansOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Avans", InvoiceType = InvoiceType.Advance, TransactionType = TransactionType.Sale }));
         /// <summary>
         /// ButtonText here is spelled differently from the visible button label.
         /// </summary>
-        void AvansRefOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Avans refundacija", InvoiceType = InvoiceType._Advance, TransactionType = TransactionType._Refund }));
+        void AvansRefOnClick() => MudDialog.Close(DialogResult.Ok(new ChoosenInvoiceType { ButtonText = "Avans refundacija", InvoiceType = InvoiceType.Advance, TransactionType = TransactionType.Refund }));
     }
 }

@@ -75,7 +75,7 @@ namespace Esir.Client.Pages
         {
             get
             {
-                if ((_InvoiceType == InvoiceType.Proform && _TransactionType == TransactionType.Sale))
+                if ((_InvoiceType == InvoiceType.ProForma && _TransactionType == TransactionType.Sale))
                     return true;
                 if ((_InvoiceType == InvoiceType.Training && _TransactionType == TransactionType.Sale))
                     return true;
@@ -401,7 +401,7 @@ namespace Esir.Client.Pages
 
         private void SetDefaultPayment()
         {
-            _PaymentMethods.Add(new SignInvoicePayment { Amount = 0, PaymentType = PaymentType.Banknote });
+            _PaymentMethods.Add(new SignInvoicePayment { Amount = 0, PaymentType = PaymentType.Cash });
         }
 
         private async Task<DialogResult> ShowIssueInvoiceDialog()

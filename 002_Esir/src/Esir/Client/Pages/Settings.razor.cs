@@ -123,7 +123,7 @@ namespace Esir.Client.Pages
             // The printing-service check only blocks printer lookup when the internal service is
             // the selected printer type. For every other type this returns true whatever the
             // service answered.
-            if (!attention && model.PrinterType == PrinterType.InternalService)
+            if (!attention && model.PrinterType == PrinterType.PosPrinter)
             {
                 Alert.Add("Printing servis nije dostupan", Severity.Error);
                 return false;
@@ -402,7 +402,7 @@ namespace Esir.Client.Pages
 
                 // The host and port of the printing service are only shown for the
                 // internal-service printer type. The values stay in the model either way.
-                if (model.PrinterType == PrinterType.InternalService)
+                if (model.PrinterType == PrinterType.PosPrinter)
                 {
                     AddDivider(content, 10);
                     content.OpenComponent<MudText>(11);
