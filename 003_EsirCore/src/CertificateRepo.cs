@@ -4,12 +4,6 @@ using Esir.Core.Exceptions;
 
 namespace Esir.Core
 {
-    public interface ICertificateRepo
-    {
-        X509Certificate2 GetCertificate(string certThumbprint);
-        IEnumerable<CertificateInfo> GetCertificates();
-    }
-
     public class CertificateRepo : ICertificateRepo
     {
         public X509Certificate2 GetCertificate(string certThumbprint)

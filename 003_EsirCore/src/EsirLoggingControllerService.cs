@@ -25,9 +25,9 @@ namespace Esir.Core
             // back to Information.
             _LoggingLevelSwitch.MinimumLevel = logLevel switch
             {
-                EsirLogLevel.debug => LogEventLevel.Debug,
-                EsirLogLevel.information => LogEventLevel.Information,
-                EsirLogLevel.error => LogEventLevel.Error,
+                EsirLogLevel.Debug => LogEventLevel.Debug,
+                EsirLogLevel.Info => LogEventLevel.Information,
+                EsirLogLevel.Error => LogEventLevel.Error,
                 _ => LogEventLevel.Information
             };
         }

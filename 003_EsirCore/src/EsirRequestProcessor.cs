@@ -2,7 +2,6 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using Esir.Api;
 using Esir.Api.Invoice;
-using Esir.Api.Printer;
 using Esir.Api.Sdc;
 using Esir.Api.Taxes;
 using Esir.Core.Exceptions;

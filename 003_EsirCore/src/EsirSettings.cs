@@ -1,12 +1,14 @@
+// Inside Esir.Core, EsirSettings is the stored settings model; the DTO is written Esir.Api.EsirSettings.
+global using EsirSettings = Esir.Core.Models.EsirSettings;
 using Esir.Api;
 
-namespace Esir.Core;
+namespace Esir.Core.Models;
 
 public class EsirSettings
 {
     public string LogPath { get; set; }
 
-    public EsirLogLevel LogLevel { get; set; } = EsirLogLevel.INFO;
+    public EsirLogLevel LogLevel { get; set; } = EsirLogLevel.Info;
 
     public bool FileModeEnabled { get; set; } = false;
 

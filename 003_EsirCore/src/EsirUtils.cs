@@ -2,9 +2,9 @@ using Esir.Api.Sdc;
 
 namespace Esir.Core
 {
-	public class EsirUtils
+	public static class EsirUtils
 	{
-		public static decimal RoundToDecimals(decimal value, int noOfDecimals = 4)
+		public static decimal RoundToDecimals(this decimal value, int noOfDecimals = 4)
 		{
 			var result = Math.Round(value, noOfDecimals, MidpointRounding.AwayFromZero);
 			return result;

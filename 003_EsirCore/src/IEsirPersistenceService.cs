@@ -1,6 +1,7 @@
 using Esir.Api;
 using Esir.Api.Invoice;
 using Esir.Api.Taxes;
+using Esir.Api.Sdc;
 using Esir.Api.User;
 using Esir.Core.Licencing;
 using System;

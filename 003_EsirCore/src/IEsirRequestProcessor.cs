@@ -34,8 +34,8 @@ namespace Esir.Core
         Task<List<EsirItemGrid>> GetAllItems();
         Task ImportItemsCsv(FileChunk fileChunk);
         void ExportToCsv(string path);
-        EsirSettings GetSettings();
-        Task UpdateSettingsAsync(EsirSettings settings);
+        Esir.Api.EsirSettings GetSettings();
+        Task UpdateSettingsAsync(Esir.Api.EsirSettings settings);
         Task AddPaymentType(EsirPaymentType type);
         Task DeletePaymentType(int id);
         Task<List<EsirInvoiceView>> SearchInvoices(EsirInvoiceFilters filters);

@@ -12,5 +12,5 @@ public interface IEsirSettingsService
 
     Task RefreshSettingsAsync();
 
-    Task UpdateSettingsAsync(EsirSettings settings);
+    Task UpdateSettingsAsync(Esir.Api.EsirSettings settings);
 }

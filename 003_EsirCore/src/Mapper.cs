@@ -169,9 +169,9 @@ namespace Esir.Core
         /// <summary>
         /// Copies every stored setting one to one. dbSettings must not be null.
         /// </summary>
-        internal static EsirSettings Map(Models.EsirSettings dbSettings)
+        internal static Esir.Api.EsirSettings Map(Models.EsirSettings dbSettings)
         {
-            var esirSettings = new EsirSettings()
+            var esirSettings = new Esir.Api.EsirSettings()
             {
                 FileModeEnabled = dbSettings.FileModeEnabled,
                 FileProcessingInterval = dbSettings.FileProcessingInterval,

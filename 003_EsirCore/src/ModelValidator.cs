@@ -102,7 +102,7 @@ namespace Esir.Core
             return isValid;
         }
 
-        public static bool IsValid(EsirSettings esirSettings, out string errorMsg)
+        public static bool IsValid(Esir.Api.EsirSettings esirSettings, out string errorMsg)
         {
             errorMsg = "";
             bool isValid = true;

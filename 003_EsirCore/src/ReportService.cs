@@ -1,5 +1,4 @@
 using Esir.Api;
-using Esir.Api.Employee;
 using Esir.Api.Invoice;
 using Esir.Api.Sdc;
 

@@ -24,7 +24,7 @@ namespace Esir.Core.Printer.Documents
         /// Reuses an exact, case-sensitive match. Adding formats A, B, A yields LineFormats [A, B]
         /// and indices 0, 1, 0.
         /// </summary>
-        public void AddLine(string format, string[] contents)
+        public void AddLine(string format, params string[] contents)
         {
             int formatIndex = -1;
             for (int i = 0; i < LineFormats.Count; i++)

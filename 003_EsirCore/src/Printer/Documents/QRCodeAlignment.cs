@@ -1,0 +1,8 @@
+namespace Esir.Core.Printer.Documents;
+
+public enum QRCodeAlignment
+{
+    Left,
+    Center,
+    Right
+}

@@ -1,0 +1,9 @@
+namespace Esir.Core.Printer.Documents;
+
+public enum QRCodeCorrectionLevel
+{
+    L,
+    M,
+    Q,
+    H
+}
