@@ -235,8 +235,8 @@ public class EsirController : ControllerBase
     [HttpGet]
     public IActionResult ExportToCsv()
     {
-        var outputFile = "\\Export_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv";
-        var csv = string.Format(Path.Combine(Directory.GetCurrentDirectory(), "Files" + outputFile));
+        var outputFile = "Export_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv";
+        var csv = Path.Combine(Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "Files")).FullName, outputFile);
         _EsirRequestProcessor.ExportToCsv(csv);
         return PhysicalFile(csv, "text/csv", outputFile);
     }
