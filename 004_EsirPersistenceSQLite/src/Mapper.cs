@@ -69,7 +69,7 @@ public static class Mapper
         
         return new Esir.Core.EsirInvoiceItem
         {
-             InvoiceId = item.Id,
+             InvoiceId = item.InvoiceId,
              Code = item.Code,
              Name = item.Name,
              Gtin = item.Gtin,
