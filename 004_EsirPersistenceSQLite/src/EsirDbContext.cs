@@ -26,7 +26,7 @@ public class EsirDbContext : DbContext
     public DbSet<EsirTaxRateGroup> TaxRateGroups => Set<EsirTaxRateGroup>();
     public DbSet<EsirTaxCategory> TaxCategories => Set<EsirTaxCategory>();
     public DbSet<EsirTaxRate> TaxRates => Set<EsirTaxRate>();
-    public DbSet<EsirPaymentType> PaymentTypes => Set<EsirPaymentType>();
+    public DbSet<EsirPaymentTypeRecord> PaymentTypes => Set<EsirPaymentTypeRecord>();
     public DbSet<EsirUser> Users => Set<EsirUser>();
     public DbSet<EsirLicence> Licence => Set<EsirLicence>();
     public DbSet<EsirMeasurementUnit> MeasurementUnits => Set<EsirMeasurementUnit>();
@@ -95,7 +95,7 @@ public class EsirDbContext : DbContext
         });
         modelBuilder.Entity<EsirTaxRate>().ToTable("TaxRates");
 
-        modelBuilder.Entity<EsirPaymentType>().ToTable("PaymentTypes");
+        modelBuilder.Entity<EsirPaymentTypeRecord>().ToTable("PaymentTypes");
 
         modelBuilder.Entity<EsirUser>(user =>
         {

@@ -82,7 +82,7 @@ public class EsirSQLitePersistenceService : IEsirPersistenceService
             {
                 foreach (var type in Enum.GetValues<PaymentType>())
                 {
-                    db.PaymentTypes.Add(new Models.EsirPaymentType
+                    db.PaymentTypes.Add(new Models.EsirPaymentTypeRecord
                     {
                         PaymentId = ((int)type).ToString(CultureInfo.InvariantCulture),
                         Name = new PaymentTypeEnumWrapper(type).PaymentTypeText,
@@ -302,7 +302,7 @@ public class EsirSQLitePersistenceService : IEsirPersistenceService
 
     public Task AddPaymentType(Esir.Api.EsirPaymentType type) => Run(async db =>
     {
-        db.PaymentTypes.Add(new Models.EsirPaymentType { PaymentId = type.PaymentId, Name = type.Name, FiskalId = type.FiskalId });
+        db.PaymentTypes.Add(new Models.EsirPaymentTypeRecord { PaymentId = type.PaymentId, Name = type.Name, FiskalId = type.FiskalId });
         await db.SaveChangesAsync();
     });
 

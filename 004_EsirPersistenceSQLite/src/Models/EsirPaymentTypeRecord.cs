@@ -4,7 +4,7 @@ namespace Esir.Persistence.SQLite.Models;
 /// A payment type the user may pick; FiskalId is its PaymentType number. The typed amount is not
 /// stored.
 /// </summary>
-public class EsirPaymentType
+public class EsirPaymentTypeRecord
 {
     public int Id { get; set; }
 
