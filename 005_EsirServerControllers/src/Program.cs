@@ -22,7 +22,7 @@ builder.Host.UseSerilog();
 var services = builder.Services;
 services.AddEsirCoreServices();
 services.AddSingleton<IEsirPathProvider>(pathProvider);
-services.AddSingleton<IEsirPersistenceService, EsirPersistenceService>();
+services.AddSingleton<IEsirPersistenceService, EsirSQLitePersistenceService>();
 services.AddSingleton<IEsirStatusService, EsirStatusService>();
 services.AddSingleton<IEsirInfoService, EsirInfoService>();
 services.AddSingleton<IUserService, UserService>();
