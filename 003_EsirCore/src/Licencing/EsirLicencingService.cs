@@ -35,7 +35,7 @@ public class EsirLicencingService : IEsirLicencingService
     /// Allows one holder at a time, so a verification and a GetInfo call never overlap.
     /// </summary>
     private SemaphoreSlim _Semaphore = new(1, 1);
-    private static readonly string LICENCING_URL = "https://licence.teltemex.com";
+    private static readonly string LICENCING_URL = Environment.GetEnvironmentVariable("ESIR_LICENCING_URL") ?? "https://licence.teltemex.com";
     private static readonly int PRODUCT_CODE = 2;
 
     public EsirLicencingService(IHttpClientFactory httpClientFactory, 
