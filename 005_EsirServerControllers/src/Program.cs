@@ -27,6 +27,16 @@ services.AddSingleton<IEsirStatusService, EsirStatusService>();
 services.AddSingleton<IEsirInfoService, EsirInfoService>();
 services.AddSingleton<IUserService, UserService>();
 services.AddSingleton<IEsirQrCodeGenerator, EsirQrCodeGenerator>();
+services.AddSingleton<IReportGenerator, PdfReportGenerator>();
+if (OperatingSystem.IsWindows())
+{
+    services.AddSingleton<IPrinter, WinPrinter>();
+}
+else
+{
+    // The local printer is absent off Windows: a stand-in saves each PDF into a folder.
+    services.AddSingleton<IPrinter, LocalPrinter.PdfFolderPrinter>();
+}
 services.AddHttpClient("sdcServer");
 services.AddHttpClient<IPrintingService, PrintingService>();
 services.AddControllers().AddJsonOptions(options =>
