@@ -208,7 +208,7 @@ namespace Esir.Core
         public async Task<IssueInvoiceResponse> IssueInvoice(IssueInvoiceRequest request)
         {
             _Logger.LogInformation("Issue invoice started");
-            _Logger.LogDebug("Issue invoice request {@Request}}", request);
+            _Logger.LogDebug("Issue invoice request {@Request}", request);
             try
             {
                 // The device is checked first, so an unreachable device fails the call before the
