@@ -38,7 +38,7 @@ public class ServerApiTests : IClassFixture<EsirServerFactory>
     [Fact]
     public async Task AnInvalidItemIsAnsweredWithAnErrorResponse()
     {
-        var response = await _Client.PostAsJsonAsync("Esir/AddItem", new EsirItem { Code = "S2", UnitPrice = 1, Labels = ["Ђ"] });
+        var response = await _Client.PostAsJsonAsync("Esir/AddItem", new EsirItem { Code = "S2", UnitPrice = 1, MeasurementUnit = "kom", Labels = ["Ђ"] });
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         var error = await response.Content.ReadFromJsonAsync<EsirErrorResponse>();
