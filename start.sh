@@ -31,10 +31,10 @@ start_stub() {
 start_stub SdcService dotnet run --no-build --project stubs/SdcService
 
 # --- Printing service stand-in: http://localhost:7560
-# (its developer adds here: start_stub PrintingService dotnet run --no-build --project stubs/PrintingService)
+start_stub PrintingService dotnet run --no-build --project stubs/PrintingService
 
 # --- Licence server stand-in: https://localhost:7570
-# (its developer adds here: start_stub LicenceServer dotnet run --no-build --project stubs/LicenceServer)
+start_stub LicenceServer dotnet run --no-build --project stubs/LicenceServer
 
 # --- The server, in the foreground: device stand-ins in stubs/bin first on PATH, licence server address.
 export PATH="$ROOT/stubs/bin:$PATH"
