@@ -490,17 +490,18 @@ public class EsirSQLitePersistenceService : IEsirPersistenceService
     /// TransactionType; the caller groups and nets them.
     /// </summary>
     public Task<List<ReportItem>> GetPeriodicItemsReport(PeriodicDate periodicDate) => Run(db =>
-        InDays(db.Invoices.AsNoTracking(), periodicDate.DateFrom, periodicDate.DateTo)
-            .Where(x => x.SdcDateTime != null && x.InvoiceType == InvoiceType.Normal)
-            .SelectMany(x => x.Items.Select(i => new ReportItem
-            {
-                Code = i.Code,
-                Name = i.Name,
-                UnitPrice = i.UnitPrice,
-                Quantity = i.Quantity,
-                TotalAmount = i.TotalAmount,
-                TransactionType = x.TransactionType
-            }))
+        db.InvoiceItems.AsNoTracking()
+            .Join(InDays(db.Invoices.AsNoTracking(), periodicDate.DateFrom, periodicDate.DateTo)
+                    .Where(x => x.SdcDateTime != null && x.InvoiceType == InvoiceType.Normal),
+                i => i.InvoiceId, x => x.Id, (i, x) => new ReportItem
+                {
+                    Code = i.Code,
+                    Name = i.Name,
+                    UnitPrice = i.UnitPrice,
+                    Quantity = i.Quantity,
+                    TotalAmount = i.TotalAmount,
+                    TransactionType = x.TransactionType
+                })
             .ToListAsync());
 
     /// <summary>
