@@ -21,7 +21,7 @@ public class CataloguePersistenceTests : IAsyncLifetime
         var service = _Db.Service;
         await service.InitializeAsync();
 
-        Assert.Equal(Path.Combine(_Db.DefaultAbsoluteDatabasePath, "esir.db"), service.DatabasePath);
+        Assert.Equal(Path.Combine(_Db.Paths.DefaultAbsoluteDatabasePath, "esir.db"), service.DatabasePath);
         Assert.Equal("ok", await service.HealthCheck());
         Assert.Equal(7550, (await service.GetSettingsAsync()).Port);
         Assert.Equal(Enum.GetValues<PaymentType>().Select(t => (int)t), (await service.GetAllPaymentTypes()).Select(p => p.FiskalId));

@@ -1,5 +1,6 @@
 using Esir.Core;
 using Esir.Persistence.SQLite;
+using Esir.Tests.Server;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Esir.Tests.Persistence;
@@ -8,14 +9,15 @@ namespace Esir.Tests.Persistence;
 /// The persistence service as the server builds it (settings file service, path provider), on a
 /// fresh database in a temporary folder that is removed afterwards.
 /// </summary>
-public sealed class TempDatabase : IAsyncLifetime, IEsirPathProvider
+public sealed class TempDatabase : IAsyncLifetime
 {
-    private readonly string _Root = Path.Combine(Path.GetTempPath(), "esir-tests-" + Guid.NewGuid().ToString("N"));
-
     public TempDatabase()
     {
-        Service = new EsirSQLitePersistenceService(new EsirAppSettingsService(this), this, NullLogger<EsirSQLitePersistenceService>.Instance);
+        Paths = new TestPathProvider();
+        Service = new EsirSQLitePersistenceService(new EsirAppSettingsService(Paths), Paths, NullLogger<EsirSQLitePersistenceService>.Instance);
     }
+
+    public IEsirPathProvider Paths { get; }
 
     public EsirSQLitePersistenceService Service { get; }
 
@@ -24,16 +26,6 @@ public sealed class TempDatabase : IAsyncLifetime, IEsirPathProvider
     public async Task DisposeAsync()
     {
         await Service.DisposeAsync();
-        Directory.Delete(_Root, true);
+        Directory.Delete(Paths.AbsoluteServerRootPath, true);
     }
-
-    public string DefaultAbsoluteDatabasePath => Path.Combine(_Root, "Database");
-    public string AbsoluteSettingsPath => Path.Combine(_Root, "Service");
-    public string AbsoluteSettingsFilePath => Path.Combine(AbsoluteSettingsPath, "appsettings.json");
-    public string AbsoluteLogPath => Path.Combine(_Root, "Log");
-    public string LogFolderName => "Log";
-    public string LogFileName => "esir-.log";
-    public string AbsoluteServerRootPath => _Root;
-    public string ServiceStartupLogFileName => "startup.log";
-    public string AbsoluteTempPath => Path.Combine(_Root, "Temp");
 }
