@@ -29,7 +29,7 @@ public class LookupComponent<TItem> : ComponentBase
         // the host's Value.
         __builder.AddAttribute(4, "Value", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<TItem>(this.Value));
         __builder.AddAttribute(5, "Adornment", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Adornment>(Adornment.End));
-        __builder.AddAttribute(6, "AdornmentIcon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(MudBlazor.Icons.Filled.Search));
+        __builder.AddAttribute(6, "AdornmentIcon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(MudBlazor.Icons.Material.Filled.Search));
         __builder.AddAttribute(7, "AdornmentColor", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Color>(Color.Primary));
         __builder.CloseComponent();
     }

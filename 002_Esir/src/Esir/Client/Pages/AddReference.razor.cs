@@ -114,7 +114,7 @@ namespace Esir.Client.Pages
             }
 
             var option = await PickInvoiceDialog(isRefund, invoiceTypeParams);
-            if (!option.Cancelled)
+            if (!option.Canceled)
             {
 
                 var referentInvoice = (EsirInvoiceView)option.Data;

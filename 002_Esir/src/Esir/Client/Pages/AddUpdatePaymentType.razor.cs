@@ -1,5 +1,4 @@
 using Esir.Api;
-using Esir.Api.Common;
 using Esir.Api.Sdc;
 
 using Microsoft.AspNetCore.Components;
@@ -108,8 +107,8 @@ public partial class AddUpdatePaymentType
 
     void Clear()
     {
-        _FieldOne.Reset();
-        _FieldTwo.Reset();
+        _FieldOne.ResetAsync();
+        _FieldTwo.ResetAsync();
         _FiscalId = 0;
     }
 

@@ -1,6 +1,4 @@
 using Esir.Api;
-using Esir.Api.Document;
-using Esir.Api.Items;
 using Esir.Api.Sdc;
 using Esir.Client.Components;
 using Microsoft.AspNetCore.Components;
@@ -170,7 +168,7 @@ namespace Esir.Client.Pages
                 builder.CloseComponent();
 
                 builder.OpenComponent<MudIconButton>(28);
-                builder.AddAttribute(29, "Icon", Icons.Filled.KeyboardBackspace);
+                builder.AddAttribute(29, "Icon", Icons.Material.Filled.KeyboardBackspace);
                 builder.AddAttribute(30, "Class", "icon-total");
                 builder.AddAttribute(31, "Variant", Variant.Filled);
                 builder.AddAttribute(32, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ChangeTotal(item.Id)));

@@ -69,7 +69,7 @@ namespace Esir.Client.Pages
             // Awaiting Result waits until the user closes the dialog. Deletion runs only on
             // confirm.
             var result = await DialogService.Show<DialogComponent>("Brisanje svih artikala", parameters, options).Result;
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 try
                 {
@@ -163,7 +163,7 @@ namespace Esir.Client.Pages
 
                 // Only an added item (Data true) triggers the message and reload. A non-bool Data
                 // would throw and end up in the catch.
-                if (!result.Cancelled && (bool)result.Data)
+                if (!result.Canceled && (bool)result.Data)
                 {
                     Snackbar.Add("Artikal je uspešno dodat", Severity.Info);
                     await Refresh();
@@ -208,7 +208,7 @@ namespace Esir.Client.Pages
 
                 // Any non-cancelled close counts as a successful edit, whatever the dialog
                 // returns.
-                if (!result.Cancelled)
+                if (!result.Canceled)
                 {
                     Snackbar.Add("Artikal je uspešno izmenjen", Severity.Info);
                     await Refresh();
@@ -229,7 +229,7 @@ namespace Esir.Client.Pages
 
             var options = new DialogOptions() { CloseButton = true, MaxWidth = MaxWidth.ExtraSmall };
             var result = await DialogService.Show<DialogComponent>("Brisanje Artikla", parameters, options).Result;
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 try
                 {

@@ -872,7 +872,7 @@ namespace Esir.Client.Pages
                 DialogOptions options = new DialogOptions() { CloseButton = true, MaxWidth = MaxWidth.ExtraSmall };
                 var result = await DialogService.Show<DialogComponent>("Kopiraj račun", parameters, options).Result;
 
-                if (!result.Cancelled)
+                if (!result.Canceled)
                 {
                     // The copy request uses the items and payments that GetInvoiceData loaded for
                     // _SelectedInvoice just above. The two calls therefore have to stay in this

@@ -1,7 +1,5 @@
 using Esir.Api;
-using Esir.Api.Core.Utils;
 using Esir.Api.Invoice;
-using Esir.Api.Login;
 using Esir.Api.Sdc;
 using Esir.Client.Components;
 using Esir.Client.Helpers;
@@ -329,7 +327,7 @@ namespace Esir.Client.Pages
                     if (_Total > 0)
                     {
                         var choosePaymentResult = await ShowChoosePaymentDialog();
-                        if (choosePaymentResult.Cancelled)
+                        if (choosePaymentResult.Canceled)
                             return;
                     }
                     if (_Total < 0)
@@ -345,7 +343,7 @@ namespace Esir.Client.Pages
                     }
 
                     var dialogResult = await ShowIssueInvoiceDialog();
-                    if (dialogResult.Cancelled)
+                    if (dialogResult.Canceled)
                         return;
 
                     var request = CreateIssueInvoiceRequest();
@@ -455,7 +453,7 @@ namespace Esir.Client.Pages
                 if (_Total > 0)
                 {
                     var editPaymentResult = await EditInvoicesPayments();
-                    if (editPaymentResult.Cancelled)
+                    if (editPaymentResult.Canceled)
                         return;
                 }
             }
@@ -464,14 +462,14 @@ namespace Esir.Client.Pages
                 if (_Invoice.TotalAmount != _Total)
                 {
                     var editPaymentResult = await EditInvoicesPayments();
-                    if (editPaymentResult.Cancelled)
+                    if (editPaymentResult.Canceled)
                         return;
                 }
             }
             if (_Invoice is not null && _Invoice.ReferentDocumentNumber != null)
             {
                 var dialogResult = await ShowRefundDialog();
-                if (dialogResult.Cancelled)
+                if (dialogResult.Canceled)
                     return;
                 try
                 {
@@ -593,7 +591,7 @@ namespace Esir.Client.Pages
         {
             var dialogResult = await DialogService.Show<ChooseInvoiceType>("Invoice type", _DialogOptions).Result;
 
-            if (dialogResult.Cancelled || dialogResult.Data is null)
+            if (dialogResult.Canceled || dialogResult.Data is null)
                 return;
 
             Reset();
@@ -612,7 +610,7 @@ namespace Esir.Client.Pages
             if(_TransactionType == TransactionType.Refund)
             {
                 var dialogResultReference = await AddReference();
-                if(!dialogResultReference.Cancelled && string.IsNullOrEmpty(_BuyerInfoModel.BuyerTypeId))
+                if(!dialogResultReference.Canceled && string.IsNullOrEmpty(_BuyerInfoModel.BuyerTypeId))
                 {
                     await IdentifyBuyer();
                 }
@@ -632,7 +630,7 @@ namespace Esir.Client.Pages
             DialogParameters param = new();
             param.Add("DateTimeOfIssue", _DateTimeOfIssue);
             var dialogResult = await DialogService.Show<AddDateTimeOfIssue>("Date time of issue", param, _DialogOptions).Result;
-            if (!dialogResult.Cancelled)
+            if (!dialogResult.Canceled)
             {
                 _DateTimeOfIssue = (DateTime)dialogResult.Data;
                 await InvokeAsync(StateHasChanged);
@@ -647,7 +645,7 @@ namespace Esir.Client.Pages
             complDialogParam.Add("TextAfterBefore", _TextAfterBefore);
             complDialogParam.Add("UseTemplate", _UseTemplate);
             var result = await DialogService.Show<AddTextAfterBefore>("", complDialogParam, _DialogOptions).Result;
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 _TextAfterBefore = (TextAfterBefore)result.Data;
             }
@@ -678,7 +676,7 @@ namespace Esir.Client.Pages
 
             var dialogResult = await DialogService.Show<AddReference>("Reference", dialogParameters, _DialogOptions).Result;
 
-            if (!dialogResult.Cancelled)
+            if (!dialogResult.Canceled)
             {
                 var refDataResult = (InvoiceReferenceData)dialogResult.Data;
                 _ReferentInvoiceNumber = (InvoiceReferenceData)dialogResult.Data;
@@ -851,7 +849,7 @@ namespace Esir.Client.Pages
         private async Task IdentifyBuyer()
         {
             var result = await ShowBuyerInfoDialog();
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 _BuyerInfoModel = (BuyerInfoData)result.Data;                
                 await InvokeAsync(StateHasChanged);

@@ -96,7 +96,7 @@ public partial class ItemDialog
         {
             // The rate select binds to selectedLabels, so the item only gets them here, just
             // before saving.
-            esirItem.Labels = selectedLabels;
+            esirItem.Labels = selectedLabels.ToArray();
             // Add or update is chosen by Id alone.
             if (Id is null)
                 await apiCalls.AddEsirItem(esirItem);

@@ -184,7 +184,7 @@ public partial class ItemLookupComponent : ComponentBase
 
     void InitAdvancedItems()
     {
-        _EsirAdvanceItems = _Items.Where(item => Utils.IsItemAdvance(item)).ToList();
+        _EsirAdvanceItems = _Items.Where(item => Helpers.Utils.IsItemAdvance(item)).ToList();
         if (!_EsirAdvanceItems.Any())
         {
             Snackbar.Add("Kreirajte avans artikle", Severity.Warning, options => options.RequireInteraction = true);
@@ -318,7 +318,7 @@ public partial class ItemLookupComponent : ComponentBase
         _RowTotal = decimal.Zero;
         _Item = null;
         _SelectedItemLabel = string.Empty;
-        mudAutoComplete.Clear();
+        mudAutoComplete.ClearAsync();
     }
 
     private void Select(TableRowClickEventArgs<EsirItemGrid> item)
@@ -352,7 +352,7 @@ public partial class ItemLookupComponent : ComponentBase
                 parameters.Add("Color", Color.Error);
                 var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.ExtraSmall };
                 var dialog = await DialogService.Show<DialogComponent>("Obriši", parameters, options).Result;
-                if (!dialog.Cancelled)
+                if (!dialog.Canceled)
                 {
                     _GridItems.Remove(itemToDelete);
                     CalculateTotal();

@@ -154,7 +154,7 @@ namespace Esir.Client.Pages
                 var result = await DialogService.Show<MeasurementUnitDialog>("", options).Result;
                 // Only a confirmed dialog reloads and reports success; a cancel leaves the list
                 // and shows no notice.
-                if (!result.Cancelled)
+                if (!result.Canceled)
                 {
                     await Refresh();
                     Snackbar.Add("Merna jedinica je uspešno dodata", Severity.Info);
@@ -195,7 +195,7 @@ namespace Esir.Client.Pages
 
                 var result = await DialogService.Show<DialogComponent>("Brisanje merne jedinice", parameters, options).Result;
 
-                if (result.Cancelled)
+                if (result.Canceled)
                     return;
 
 

@@ -1,4 +1,5 @@
 using Esir.Api;
+using Sdc = Esir.Api.Sdc;
 using Esir.Client.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -212,8 +213,8 @@ namespace Esir.Client.Pages
         }
         void Clear()
         {
-            _FieldOne.Reset();
-            _FieldTwo.Reset();
+            _FieldOne.ResetAsync();
+            _FieldTwo.ResetAsync();
             // Resets the select value to 0 directly, because no Reset is called on the select
             // reference.
             _FiscalId = 0;

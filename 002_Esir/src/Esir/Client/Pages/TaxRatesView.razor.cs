@@ -118,7 +118,7 @@ namespace Esir.Client.Pages
                                     // F2 always prints two decimals, so a rate of 20 shows as
                                     // "20.00%" and 8.5 as "8.50%".
                                     rates.AddAttribute(45, "Text", rate.Label + "(" + rate.Rate.ToString("F2") + "%)");
-                                    rates.AddAttribute(46, "Icon", Icons.Filled.Circle);
+                                    rates.AddAttribute(46, "Icon", Icons.Material.Filled.Circle);
                                     rates.CloseComponent();
                                 }
                             }));
@@ -164,7 +164,7 @@ namespace Esir.Client.Pages
                                         {
                                             rates.OpenComponent<MudTreeViewItem<string>>(66);
                                             rates.AddAttribute(67, "Text", rate.Label + "(" + rate.Rate.ToString("F2") + "%)");
-                                            rates.AddAttribute(68, "Icon", Icons.Filled.Circle);
+                                            rates.AddAttribute(68, "Icon", Icons.Material.Filled.Circle);
                                             rates.CloseComponent();
                                         }
                                     }));

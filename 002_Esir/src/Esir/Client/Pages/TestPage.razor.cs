@@ -51,7 +51,7 @@ namespace Esir.Client.Pages
             builder.AddAttribute(18, "HtmlTag", "label");
             builder.AddAttribute(19, "Variant", Variant.Filled);
             builder.AddAttribute(20, "Color", Color.Primary);
-            builder.AddAttribute(21, "StartIcon", Icons.Filled.CloudDownload);
+            builder.AddAttribute(21, "StartIcon", Icons.Material.Filled.CloudDownload);
             builder.AddAttribute(22, "for", "fileInput");
             builder.AddAttribute(23, "ChildContent", (RenderFragment)(label => label.AddMarkupContent(24, "\r\n            Uvoz\r\n        ")));
             builder.CloseComponent();

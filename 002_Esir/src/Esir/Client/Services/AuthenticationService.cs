@@ -91,8 +91,9 @@ namespace Esir.Client.Services
         {
             if (!response.IsSuccessStatusCode)
             {
-                // Any non-success status throws with the raw response body as the message.
-                throw new Exception(await response.Content.ReadAsStringAsync());
+                // Any non-success status throws with the server's error message and details, or
+                // the raw response body when it is not an EsirErrorResponse.
+                throw new Exception(EsirApiCalls.ErrorMessage(await response.Content.ReadAsStringAsync()));
             }
         }
 

@@ -31,39 +31,39 @@ public class NavMenu : ComponentBase
 
     private void BuildMenuContent(RenderTreeBuilder builder)
     {
-        AddNavLink(builder, 0, "/issueInvoice", Icons.Filled.Receipt, "Novi račun");
-        AddNavLink(builder, 1, "/invoices", Icons.Filled.ReceiptLong, "Pregled računa");
+        AddNavLink(builder, 0, "/issueInvoice", Icons.Material.Filled.Receipt, "Novi račun");
+        AddNavLink(builder, 1, "/invoices", Icons.Material.Filled.ReceiptLong, "Pregled računa");
         AddDivider(builder, 2);
 
         // The numbers passed to the helpers must be unique and fixed per call site within one
         // builder. Renumbering changes how Blazor matches links between renders.
-        AddNavGroup(builder, 3, "Podešavanja", Icons.Filled.SettingsSuggest, group =>
+        AddNavGroup(builder, 3, "Podešavanja", Icons.Material.Filled.SettingsSuggest, group =>
         {
-            AddNavLink(group, 0, "/settings", Icons.Filled.Settings, "Opšta podešavanja");
-            AddNavLink(group, 1, "/printers", Icons.Filled.Print, "Podešavanja POS štampača");
+            AddNavLink(group, 0, "/settings", Icons.Material.Filled.Settings, "Opšta podešavanja");
+            AddNavLink(group, 1, "/printers", Icons.Material.Filled.Print, "Podešavanja POS štampača");
         });
         AddDivider(builder, 4);
 
-        AddNavGroup(builder, 5, "Šifarnici", Icons.Filled.ViewList, group =>
+        AddNavGroup(builder, 5, "Šifarnici", Icons.Material.Filled.ViewList, group =>
         {
-            AddNavLink(group, 0, "/items", Icons.Filled.Article, "Artikli");
-            AddNavLink(group, 1, "/taxes", Icons.Filled.DataExploration, "Poreske grupe");
-            AddNavLink(group, 2, "/paymentTypes", Icons.Filled.Payments, "Načini plaćanja");
-            AddNavLink(group, 3, "/measurmentUnit", Icons.Filled.DensitySmall, "Merne jedinice");
+            AddNavLink(group, 0, "/items", Icons.Material.Filled.Article, "Artikli");
+            AddNavLink(group, 1, "/taxes", Icons.Material.Filled.DataExploration, "Poreske grupe");
+            AddNavLink(group, 2, "/paymentTypes", Icons.Material.Filled.Payments, "Načini plaćanja");
+            AddNavLink(group, 3, "/measurmentUnit", Icons.Material.Filled.DensitySmall, "Merne jedinice");
             // Only the role string "admin", compared exactly and case-sensitively, shows the users
             // link. Its fixed sequence 4 lets the diff add or remove just this link when the role
             // changes.
             if (AuthService.AppUser.Role == "admin")
-                AddNavLink(group, 4, "/users", Icons.Filled.People, "Korisnici");
+                AddNavLink(group, 4, "/users", Icons.Material.Filled.People, "Korisnici");
         });
 
-        AddNavGroup(builder, 6, "Izveštaji", Icons.Filled.Newspaper, group =>
+        AddNavGroup(builder, 6, "Izveštaji", Icons.Material.Filled.Newspaper, group =>
         {
-            AddNavLink(group, 0, "/DailyReport", Icons.Filled.Newspaper, "Dnevni izveštaj");
-            AddNavLink(group, 1, "/PeriodicalReport", Icons.Filled.Newspaper, "Periodični izveštaj");
-            AddNavLink(group, 2, "/CashierReport", Icons.Filled.Newspaper, "Izveštaj po kasirima");
-            AddNavLink(group, 3, "/ItemsReport", Icons.Filled.Newspaper, "Izveštaj prodatih artikala");
-            AddNavLink(group, 4, "/SaleOverviewReport", Icons.Filled.Newspaper, "Eksport prodatih artikala");
+            AddNavLink(group, 0, "/DailyReport", Icons.Material.Filled.Newspaper, "Dnevni izveštaj");
+            AddNavLink(group, 1, "/PeriodicalReport", Icons.Material.Filled.Newspaper, "Periodični izveštaj");
+            AddNavLink(group, 2, "/CashierReport", Icons.Material.Filled.Newspaper, "Izveštaj po kasirima");
+            AddNavLink(group, 3, "/ItemsReport", Icons.Material.Filled.Newspaper, "Izveštaj prodatih artikala");
+            AddNavLink(group, 4, "/SaleOverviewReport", Icons.Material.Filled.Newspaper, "Eksport prodatih artikala");
         });
         AddDivider(builder, 7);
     }

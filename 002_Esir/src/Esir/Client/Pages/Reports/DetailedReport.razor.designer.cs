@@ -6,7 +6,6 @@ namespace Esir.Client.Pages.Reports {
     [Microsoft.AspNetCore.Components.RouteAttribute("/detailedReport")]
     public partial class DetailedReport : Microsoft.AspNetCore.Components.ComponentBase {
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder) {
-            __builder.AddMarkupContent(0, "<style>\r\n    .text-align-right {\r\n        text-align: right !important\r\n    }\r\n\r\n    .text-align-left {\r\n        text-align: left !important\r\n    }\r\n\r\n    .text-align-center {\r\n        width: 600px;\r\n        text-align: center\r\n    }\r\n</style>\r\n");
             __builder.OpenComponent<MudBlazor.MudText>(1);
             __builder.AddAttribute(2, "Typo", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Typo>(MudBlazor.Typo.h6));
             __builder.AddAttribute(3, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
@@ -25,7 +24,6 @@ namespace Esir.Client.Pages.Reports {
             __builder.AddAttribute(12, "style", "display:flex;width:200px; flex-direction:row");
             __builder.OpenElement(13, "div");
             __builder.OpenComponent<MudBlazor.MudDatePicker>(14);
-            __builder.AddAttribute(15, "AllowKeyboardInput", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
             __builder.AddAttribute(16, "Editable", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
             __builder.AddAttribute(17, "ErrorText", (object)("Uneti datum nije validan"));
             __builder.AddAttribute(18, "Class", (object)("m-3"));
@@ -39,7 +37,6 @@ namespace Esir.Client.Pages.Reports {
             __builder.AddMarkupContent(24, "\r\n        ");
             __builder.OpenElement(25, "div");
             __builder.OpenComponent<MudBlazor.MudDatePicker>(26);
-            __builder.AddAttribute(27, "AllowKeyboardInput", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
             __builder.AddAttribute(28, "Editable", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
             __builder.AddAttribute(29, "ErrorText", (object)("Uneti datum nije validan"));
             __builder.AddAttribute(30, "Margin", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Margin>(MudBlazor.Margin.Dense));
@@ -89,6 +86,18 @@ namespace Esir.Client.Pages.Reports {
                 __builder.AddMarkupContent(60, "<div class=\"spinner\"></div>");
             }
             if (_ShowReport && _EsirInvoiceDetaildDailyReport != null) {
+                __builder.OpenRegion(61);
+                BuildReport(__builder, _EsirInvoiceDetaildDailyReport);
+                __builder.CloseRegion();
+            }
+        }
+
+        /// <summary>
+        /// The report tables, drawn here and by the Report component.
+        /// </summary>
+        internal static void BuildReport(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, Esir.Api.Invoice.EsirInvoiceDetailedReport _EsirInvoiceDetaildDailyReport) {
+            __builder.AddMarkupContent(0, "<style>\r\n    .text-align-right {\r\n        text-align: right !important\r\n    }\r\n\r\n    .text-align-left {\r\n        text-align: left !important\r\n    }\r\n\r\n    .text-align-center {\r\n        width: 600px;\r\n        text-align: center\r\n    }\r\n</style>\r\n");
+            {
                 __builder.OpenComponent<MudBlazor.MudSimpleTable>(61);
                 __builder.AddAttribute(62, "Dense", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                 __builder.AddAttribute(63, "Style", (object)("width:600px"));

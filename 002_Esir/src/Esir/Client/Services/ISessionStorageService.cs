@@ -1,0 +1,8 @@
+namespace Esir.Client.Services;
+
+public interface ISessionStorageService
+{
+    Task<T?> GetItem<T>(string key);
+    Task SetItem<T>(string key, T value);
+    Task RemoveItem(string key);
+}
