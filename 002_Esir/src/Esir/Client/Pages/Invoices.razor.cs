@@ -278,7 +278,6 @@ namespace Esir.Client.Pages
                 builder.CloseComponent();
 
                 builder.OpenComponent<MudDatePicker>(38);
-                builder.AddAttribute(39, "AllowKeyboardInput", true);
                 builder.AddAttribute(40, "Editable", true);
                 builder.AddAttribute(41, "ErrorText", "Uneti datum nije validan");
                 builder.AddAttribute(42, "Class", "date-picker-filter");
@@ -290,7 +289,6 @@ namespace Esir.Client.Pages
                 builder.CloseComponent();
 
                 builder.OpenComponent<MudDatePicker>(48);
-                builder.AddAttribute(49, "AllowKeyboardInput", true);
                 builder.AddAttribute(50, "Editable", true);
                 builder.AddAttribute(51, "ErrorText", "Uneti datum nije validan");
                 builder.AddAttribute(52, "Class", "date-picker-filter");
@@ -318,8 +316,8 @@ namespace Esir.Client.Pages
                     builder.OpenComponent<MudCheckBox<bool>>(66);
                     builder.AddAttribute(67, "Class", "m-2");
                     builder.AddAttribute(68, "Label", "Neispravni");
-                    builder.AddAttribute(69, "Checked", filters.ShowDefective);
-                    builder.AddAttribute(70, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => filters.ShowDefective = value));
+                    builder.AddAttribute(69, "Value", filters.ShowDefective);
+                    builder.AddAttribute(70, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => filters.ShowDefective = value));
                     builder.CloseComponent();
                 }
 

@@ -562,8 +562,8 @@ namespace Esir.Client.Pages
                 builder.AddAttribute(1, "Class", cssClass);
             }
             builder.AddAttribute(2, "Label", label);
-            builder.AddAttribute(3, "Checked", value);
-            builder.AddAttribute(4, "CheckedChanged", EventCallback.Factory.Create(this, setter));
+            builder.AddAttribute(3, "Value", value);
+            builder.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create(this, setter));
             builder.CloseComponent();
             builder.CloseRegion();
         }

@@ -114,7 +114,6 @@ namespace Esir.Client.Pages
                                 foreach (TaxRate rate in category.TaxRates)
                                 {
                                     rates.OpenComponent<MudTreeViewItem<string>>(43);
-                                    rates.AddAttribute(44, "Dense", true);
                                     // F2 always prints two decimals, so a rate of 20 shows as
                                     // "20.00%" and 8.5 as "8.50%".
                                     rates.AddAttribute(45, "Text", rate.Label + "(" + rate.Rate.ToString("F2") + "%)");

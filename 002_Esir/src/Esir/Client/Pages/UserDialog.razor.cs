@@ -143,8 +143,8 @@ namespace Esir.Client.Pages
             builder.AddAttribute(7, "Label", "Aktivan");
             builder.AddAttribute(8, "Class", "mud-checkbox");
             builder.AddAttribute(9, "Color", Color.Primary);
-            builder.AddAttribute(10, "Checked", user.Active);
-            builder.AddAttribute(11, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => user.Active = value));
+            builder.AddAttribute(10, "Value", user.Active);
+            builder.AddAttribute(11, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => user.Active = value));
             builder.CloseComponent();
 
             builder.CloseElement();

@@ -26,8 +26,10 @@ public class MainLayout : LayoutComponentBase
         builder.AddMarkupContent(1, "<style type=\"text/css\" media=\"print\">@media print {\r\n        .print {\r\n            display: none;\r\n        }\r\n    }\r\n</style>\r\n");
         builder.OpenComponent<MudThemeProvider>(2);
         builder.CloseComponent();
-        // MudBlazor dialogs and snackbars are shown through these providers, so pages under this
-        // layout depend on them being here.
+        builder.OpenComponent<MudPopoverProvider>(7);
+        builder.CloseComponent();
+        // MudBlazor popovers (selects, pickers, menus), dialogs and snackbars are shown through
+        // these providers, so pages under this layout depend on them being here.
         builder.OpenComponent<MudDialogProvider>(3);
         builder.CloseComponent();
         builder.OpenComponent<MudSnackbarProvider>(4);

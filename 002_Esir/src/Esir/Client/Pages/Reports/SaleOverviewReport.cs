@@ -87,9 +87,9 @@ public class SaleOverviewReport : ComponentBase
             b.OpenComponent<MudCheckBox<bool>>(14);
             b.AddAttribute(15, "Class", "mb-2");
             b.AddAttribute(16, "Label", "Uključi avansnu prodaju");
-            b.AddAttribute(17, "Checked", _IncludeAdvance);
+            b.AddAttribute(17, "Value", _IncludeAdvance);
             // This only stores the flag. Nothing reloads until the report is shown again.
-            b.AddAttribute(18, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => _IncludeAdvance = value));
+            b.AddAttribute(18, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => _IncludeAdvance = value));
             b.CloseComponent();
         }));
         builder.CloseComponent();
