@@ -18,6 +18,8 @@ Log.Logger = new LoggerConfiguration()
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Host.UseSerilog();
+// The client is served from the build output too, not only from a published folder.
+builder.WebHost.UseStaticWebAssets();
 
 var services = builder.Services;
 services.AddEsirCoreServices();
@@ -55,7 +57,10 @@ app.UseExceptionHandler(error => error.Run(async context =>
     context.Response.StatusCode = exception is EsirValidationException ? StatusCodes.Status400BadRequest : StatusCodes.Status500InternalServerError;
     await context.Response.WriteAsJsonAsync(response);
 }));
+app.UseBlazorFrameworkFiles();
+app.UseStaticFiles();
 app.MapControllers();
+app.MapFallbackToFile("index.html");
 
 await app.Services.GetRequiredService<IEsirPersistenceService>().InitializeAsync();
 var settingsService = app.Services.GetRequiredService<IEsirSettingsService>();
