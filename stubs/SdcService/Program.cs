@@ -1,5 +1,5 @@
 // Stands in for the outside fiscal signing device (SDC) that Esir.Core's SdcApiCalls reaches at
-// http://localhost:7500/api/v3/ (override with --urls). State is kept in memory.
+// http://localhost:7500/api/v3/ (override with --urls). Counters and signed invoices are kept in Sdc:StateFile.
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;

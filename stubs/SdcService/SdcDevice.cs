@@ -1,5 +1,6 @@
 // Stands in for the outside fiscal signing device (SDC): its PIN state, counters, tax rates and
-// the signing of invoices, kept in memory. No keys and no encryption: signature fields stay null.
+// the signing of invoices; counters and signed invoices are kept in the StateFile when one is set.
+// No keys and no encryption: signature fields stay null.
 using System.Buffers.Text;
 using System.Globalization;
 using System.Text;
@@ -16,10 +17,7 @@ public class SdcDevice
     private readonly SdcSettings _Settings;
     private readonly JsonSerializerOptions _JsonOptions;
     private readonly object _Lock = new();
-    private readonly Dictionary<string, string> _SignedByRequestId = new();
-    private readonly Dictionary<(InvoiceType, TransactionType), uint> _TypeCounters = new();
-    private uint _TotalCounter;
-    private string? _LastInvoiceNumber;
+    private readonly SdcState _State = new();
     private bool _IsPinRequired = true;
     private int _PinTriesLeft;
 
@@ -28,7 +26,13 @@ public class SdcDevice
         _Settings = settings;
         _JsonOptions = jsonOptions;
         _PinTriesLeft = settings.PinTries;
+        if (!string.IsNullOrEmpty(settings.StateFile) && File.Exists(StateFile))
+        {
+            _State = JsonSerializer.Deserialize<SdcState>(File.ReadAllText(StateFile))!;
+        }
     }
+
+    private string StateFile => Path.Combine(AppContext.BaseDirectory, _Settings.StateFile);
 
     /// <summary>The newest group already in force.</summary>
     public TaxRateGroup CurrentTaxRates =>
@@ -41,7 +45,7 @@ public class SdcDevice
             return new GetStatusResponse
             {
                 IsPinRequired = _IsPinRequired,
-                LastInvoiceNumber = _LastInvoiceNumber,
+                LastInvoiceNumber = _State.LastInvoiceNumber,
                 Uid = _Settings.Uid,
                 CurrentTaxRates = CurrentTaxRates,
                 AllTaxRates = _Settings.TaxRateGroups
@@ -84,7 +88,7 @@ public class SdcDevice
     {
         lock (_Lock)
         {
-            return _SignedByRequestId.GetValueOrDefault(requestId);
+            return _State.SignedByRequestId.GetValueOrDefault(requestId);
         }
     }
 
@@ -113,7 +117,7 @@ public class SdcDevice
             {
                 return (400, Error("Prazan zahtev", "invoice", "Prazan zahtev"));
             }
-            if (_SignedByRequestId.TryGetValue(requestId, out var stored))
+            if (_State.SignedByRequestId.TryGetValue(requestId, out var stored))
             {
                 return (200, stored);
             }
@@ -150,15 +154,15 @@ public class SdcDevice
             }
 
             var now = DateTimeOffset.Now;
-            var typeCounter = _TypeCounters[(invoice.InvoiceType, invoice.TransactionType)] =
-                _TypeCounters.GetValueOrDefault((invoice.InvoiceType, invoice.TransactionType)) + 1;
+            var extension = $"{invoice.InvoiceType.ToString()[0]}{invoice.TransactionType.ToString()[0]}";
+            var typeCounter = _State.TypeCounters[extension] = _State.TypeCounters.GetValueOrDefault(extension) + 1;
             var response = new SignInvoiceResponse
             {
                 RequestedBy = _Settings.Uid,
                 SignedBy = _Settings.Uid,
                 SdcDateTime = now.ToString("yyyy-MM-dd'T'HH:mm:ss.fffzzz", CultureInfo.InvariantCulture),
-                InvoiceCounterExtension = $"{invoice.InvoiceType.ToString()[0]}{invoice.TransactionType.ToString()[0]}",
-                TotalCounter = ++_TotalCounter,
+                InvoiceCounterExtension = extension,
+                TotalCounter = ++_State.TotalCounter,
                 TransactionTypeCounter = typeCounter,
                 TotalAmount = invoice.Items!.Sum(i => i.TotalAmount),
                 TaxItems = taxes.Keys.Select(l => rates[l])
@@ -187,8 +191,12 @@ public class SdcDevice
             }
 
             var json = JsonSerializer.Serialize(response, _JsonOptions);
-            _SignedByRequestId[requestId] = json;
-            _LastInvoiceNumber = response.InvoiceNumber;
+            _State.SignedByRequestId[requestId] = json;
+            _State.LastInvoiceNumber = response.InvoiceNumber;
+            if (!string.IsNullOrEmpty(_Settings.StateFile))
+            {
+                File.WriteAllText(StateFile, JsonSerializer.Serialize(_State));
+            }
             return (200, json);
         }
     }

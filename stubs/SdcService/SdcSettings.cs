@@ -14,6 +14,8 @@ public class SdcSettings
     public string Address { get; set; } = "";
     public string District { get; set; } = "";
     public string Tin { get; set; } = "";
+    /// <summary>File (beside the program unless rooted) keeping counters and signed invoices; empty keeps them in memory.</summary>
+    public string StateFile { get; set; } = "";
     public string VerificationBaseUrl { get; set; } = "http://localhost:7500/v/";
     public TaxRateGroup[] TaxRateGroups { get; set; } = [];
 }

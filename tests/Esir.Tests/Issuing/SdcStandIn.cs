@@ -6,7 +6,8 @@ using Microsoft.AspNetCore.Mvc.Testing;
 namespace Esir.Tests.Issuing;
 
 /// <summary>
-/// The signing device stand-in (stubs/SdcService) listening on a free local port.
+/// The signing device stand-in (stubs/SdcService) listening on a free local port, keeping its
+/// counters in a fresh temporary folder.
 /// </summary>
 public class SdcStandIn : WebApplicationFactory<sdc::Program>
 {
@@ -14,6 +15,7 @@ public class SdcStandIn : WebApplicationFactory<sdc::Program>
 
     public SdcStandIn()
     {
+        Environment.SetEnvironmentVariable("Sdc__StateFile", Path.Combine(Directory.CreateTempSubdirectory("sdc-test").FullName, "state.json"));
         UseKestrel(Port);
         StartServer();
     }
