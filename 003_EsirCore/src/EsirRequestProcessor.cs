@@ -93,7 +93,7 @@ namespace Esir.Core
         public async Task<string> Attention() => await _SdcApiCalls.Attention();
 
 
-        public async void ExportToCsv(string path)
+        public async Task ExportToCsv(string path)
         {
 
             var Items = await _PersistanceService.GetAllItems();
@@ -105,7 +105,7 @@ namespace Esir.Core
                 foreach (var item in Items)
                 {
                     // Labels share one column, joined with "|".
-                    writer.WriteLine($" {item.Gtin};{item.Name};{item.Code};{item.UnitPrice};{item.MeasurementUnit};{string.Join("|", item.Labels)};{item.ExternalId};");
+                    writer.WriteLine($"{item.Gtin};{item.Name};{item.Code};{item.UnitPrice};{item.MeasurementUnit};{string.Join("|", item.Labels)};{item.ExternalId};");
                 }
             }
         }
@@ -1295,7 +1295,8 @@ namespace Esir.Core
                 await UpdateTaxRateGroups(Mapper.Map(taxRateGroups.ToArray()));
             }
 
-            return taxRateGroups.ToArray();
+            // Newest ValidFrom first, as GetTaxRates returns them: the callers take the first group as the current one.
+            return taxRateGroups.OrderByDescending(x => x.ValidFrom).ToArray();
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace Esir.Core
         Task<EsirItem> GetItemById(int id);
         Task<List<EsirItemGrid>> GetAllItems();
         Task ImportItemsCsv(FileChunk fileChunk);
-        void ExportToCsv(string path);
+        Task ExportToCsv(string path);
         Esir.Api.EsirSettings GetSettings();
         Task UpdateSettingsAsync(Esir.Api.EsirSettings settings);
         Task AddPaymentType(EsirPaymentType type);

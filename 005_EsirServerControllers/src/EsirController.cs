@@ -233,11 +233,11 @@ public class EsirController : ControllerBase
     }
 
     [HttpGet]
-    public IActionResult ExportToCsv()
+    public async Task<IActionResult> ExportToCsv()
     {
         var outputFile = "Export_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv";
         var csv = Path.Combine(Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "Files")).FullName, outputFile);
-        _EsirRequestProcessor.ExportToCsv(csv);
+        await _EsirRequestProcessor.ExportToCsv(csv);
         return PhysicalFile(csv, "text/csv", outputFile);
     }
 

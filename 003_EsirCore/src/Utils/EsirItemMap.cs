@@ -16,10 +16,10 @@ namespace Esir.Core.Utils
             Map(x => x.MeasurementUnit);
             // ExternalId is never read from the file.
             Map(m => m.ExternalId).Ignore();
-            // A "Labels" value such as "A|B" becomes ["A", "B"].
+            // A "Labels" value such as "A|B" becomes ["A", "B"]; an empty one becomes no labels.
             Map(m => m.Labels).Convert(row => 
             row.Row.GetField("Labels")
-            .Split("|"));
+            .Split("|", StringSplitOptions.RemoveEmptyEntries));
         }
     }
 }
