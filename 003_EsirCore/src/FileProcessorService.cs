@@ -199,7 +199,7 @@ public class FileProcessorService : IFileProcessorService
                                 if (request is Esir.Api.Invoice.CashDrawerKickOut)
                                 {
                                     // A drawer kick-out is only sent when the printer type is
-                                    // Invoice. Otherwise a failure response is written, and the
+                                    // PosPrinter. Otherwise a failure response is written, and the
                                     // request is still moved to output.
                                     if (settings.PrinterType == Esir.Api.PrinterType.PosPrinter)
                                     {

@@ -17,7 +17,10 @@ public class SdcApiCalls : ISdcApiCalls
     private readonly HttpClient _HttpClient;
     private readonly ILogger<SdcApiCalls> _Logger;
     private readonly ICertificateRepo _CertificateRepo;
-    private readonly EsirSettings _Settings;
+    private readonly IEsirSettingsService _SettingsService;
+    // Read on every call: the file processor and the status service keep one instance for the
+    // server's life, and a changed device address must still reach them.
+    private EsirSettings _Settings => _SettingsService.GetSettings();
     public string SdcServiceUrl
     {
         get
@@ -35,7 +38,7 @@ public class SdcApiCalls : ISdcApiCalls
     private readonly string _ApiUrl = "/api/v3/";
     public SdcApiCalls(ISdcHttpClientFactory sdcHttpClientFactory, ILogger<SdcApiCalls> logger, IEsirSettingsService settingsService, ICertificateRepo certificateRepo)
     {
-        _Settings = settingsService.GetSettings();
+        _SettingsService = settingsService;
         _HttpClient = sdcHttpClientFactory.CreateClient(_Settings.SdcType);
         _Logger = logger;
         _CertificateRepo = certificateRepo;
