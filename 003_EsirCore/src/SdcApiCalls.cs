@@ -18,8 +18,7 @@ public class SdcApiCalls : ISdcApiCalls
     private readonly ILogger<SdcApiCalls> _Logger;
     private readonly ICertificateRepo _CertificateRepo;
     private readonly IEsirSettingsService _SettingsService;
-    // Read on every call: the file processor and the status service keep one instance for the
-    // server's life, and a changed device address must still reach them.
+    // Read at each call, so a holder kept from before a settings change reaches the device now set.
     private EsirSettings _Settings => _SettingsService.GetSettings();
     public string SdcServiceUrl
     {
