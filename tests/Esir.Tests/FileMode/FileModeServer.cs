@@ -27,7 +27,7 @@ public class FileModeServer : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var sdcPort = await StartStandIn("SdcService", $"--Sdc:Uid={DEVICE_UID}");
+        var sdcPort = await StartStandIn("SdcService", $"--Sdc:Uid={DEVICE_UID}", $"--Sdc:StateFile={Path.Combine(_Root, "sdc-state.json")}");
         var printingPort = await StartStandIn("PrintingService");
 
         _Factory = new EsirServerFactory();
@@ -100,11 +100,7 @@ public class FileModeServer : IAsyncLifetime
             await build.WaitForExitAsync();
         }
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
+        var port = Issuing.SdcStandIn.FreePort();
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
         start.ArgumentList.Add(dll);
         start.ArgumentList.Add("--urls");
