@@ -22,7 +22,7 @@ public class EsirDbContext : DbContext
     public DbSet<EsirInvoicePayment> InvoicePayments => Set<EsirInvoicePayment>();
     public DbSet<EsirInvoiceTax> InvoiceTaxes => Set<EsirInvoiceTax>();
     public DbSet<EsirItem> Items => Set<EsirItem>();
-    public DbSet<EsirSettings> Settings => Set<EsirSettings>();
+    public DbSet<Esir.Core.Models.EsirSettings> Settings => Set<Esir.Core.Models.EsirSettings>();
     public DbSet<EsirTaxRateGroup> TaxRateGroups => Set<EsirTaxRateGroup>();
     public DbSet<EsirTaxCategory> TaxCategories => Set<EsirTaxCategory>();
     public DbSet<EsirTaxRate> TaxRates => Set<EsirTaxRate>();
@@ -81,7 +81,17 @@ public class EsirDbContext : DbContext
             item.HasIndex(x => x.ExternalId);
         });
 
-        modelBuilder.Entity<EsirSettings>().ToTable("Settings");
+        // The stored settings model is the row itself, keyed by a column it does not carry.
+        modelBuilder.Entity<Esir.Core.Models.EsirSettings>(settings =>
+        {
+            settings.ToTable("Settings");
+            settings.Property<int>("Id");
+            settings.HasKey("Id");
+            foreach (var text in settings.Metadata.GetProperties().Where(x => x.ClrType == typeof(string)))
+            {
+                text.IsNullable = true;
+            }
+        });
 
         modelBuilder.Entity<EsirTaxRateGroup>(group =>
         {

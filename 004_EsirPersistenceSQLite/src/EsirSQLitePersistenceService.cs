@@ -76,7 +76,7 @@ public class EsirSQLitePersistenceService : IEsirPersistenceService
             }
             if (!await db.Settings.AnyAsync())
             {
-                db.Settings.Add(ToEntity(new StoredSettings()));
+                db.Settings.Add(new StoredSettings());
             }
             if (!await db.PaymentTypes.AnyAsync())
             {
@@ -102,8 +102,7 @@ public class EsirSQLitePersistenceService : IEsirPersistenceService
 
     public Task<StoredSettings> GetSettingsAsync() => Run(async db =>
     {
-        var row = await db.Settings.AsNoTracking().OrderBy(x => x.Id).FirstOrDefaultAsync();
-        return row == null ? new StoredSettings() : ToModel(row);
+        return await db.Settings.AsNoTracking().OrderBy(x => EF.Property<int>(x, "Id")).FirstOrDefaultAsync() ?? new StoredSettings();
     });
 
     /// <summary>
@@ -111,16 +110,14 @@ public class EsirSQLitePersistenceService : IEsirPersistenceService
     /// </summary>
     public Task UpdateSettings(StoredSettings settings) => Run(async db =>
     {
-        var entity = ToEntity(settings);
-        var row = await db.Settings.OrderBy(x => x.Id).FirstOrDefaultAsync();
+        var row = await db.Settings.OrderBy(x => EF.Property<int>(x, "Id")).FirstOrDefaultAsync();
         if (row == null)
         {
-            db.Settings.Add(entity);
+            db.Settings.Add(settings);
         }
         else
         {
-            entity.Id = row.Id;
-            db.Entry(row).CurrentValues.SetValues(entity);
+            db.Entry(row).CurrentValues.SetValues(settings);
         }
         await db.SaveChangesAsync();
     });
@@ -828,58 +825,6 @@ public class EsirSQLitePersistenceService : IEsirPersistenceService
         OperatorCode = user.OperatorCode,
         Active = user.Active,
         Role = user.Role
-    };
-
-    private static Models.EsirSettings ToEntity(StoredSettings settings) => new()
-    {
-        LogPath = settings.LogPath,
-        LogLevel = settings.LogLevel,
-        FileModeEnabled = settings.FileModeEnabled,
-        InputFolder = settings.InputFolder,
-        OutputFolder = settings.OutputFolder,
-        FileProcessingInterval = settings.FileProcessingInterval,
-        SdcServiceHost = settings.SdcServiceHost,
-        SdcServicePort = settings.SdcServicePort,
-        SdcType = settings.SdcType,
-        VsdcServiceUrl = settings.VsdcServiceUrl,
-        VsdcPac = settings.VsdcPac,
-        VsdcCertificateThumb = settings.VsdcCertificateThumb,
-        Port = settings.Port,
-        PrintingServiceHost = settings.PrintingServiceHost,
-        PrintingServicePort = settings.PrintingServicePort,
-        PrinterType = settings.PrinterType,
-        PrinterName = settings.PrinterName,
-        TextAfter = settings.TextAfter,
-        TextBefore = settings.TextBefore,
-        UseTemplate = settings.UseTemplate,
-        AutoCashDrawerKickOut = settings.AutoCashDrawerKickOut,
-        AppendCodeToEsirItemName = settings.AppendCodeToEsirItemName
-    };
-
-    private static StoredSettings ToModel(Models.EsirSettings settings) => new()
-    {
-        LogPath = settings.LogPath,
-        LogLevel = settings.LogLevel,
-        FileModeEnabled = settings.FileModeEnabled,
-        InputFolder = settings.InputFolder,
-        OutputFolder = settings.OutputFolder,
-        FileProcessingInterval = settings.FileProcessingInterval,
-        SdcServiceHost = settings.SdcServiceHost,
-        SdcServicePort = settings.SdcServicePort,
-        SdcType = settings.SdcType,
-        VsdcServiceUrl = settings.VsdcServiceUrl,
-        VsdcPac = settings.VsdcPac,
-        VsdcCertificateThumb = settings.VsdcCertificateThumb,
-        Port = settings.Port,
-        PrintingServiceHost = settings.PrintingServiceHost,
-        PrintingServicePort = settings.PrintingServicePort,
-        PrinterType = settings.PrinterType,
-        PrinterName = settings.PrinterName,
-        TextAfter = settings.TextAfter,
-        TextBefore = settings.TextBefore,
-        UseTemplate = settings.UseTemplate,
-        AutoCashDrawerKickOut = settings.AutoCashDrawerKickOut,
-        AppendCodeToEsirItemName = settings.AppendCodeToEsirItemName
     };
 
     #endregion
