@@ -41,7 +41,8 @@ else
 }
 services.AddHttpClient("sdcServer");
 services.AddHttpClient<IPrintingService, PrintingService>();
-services.AddControllers().AddJsonOptions(options =>
+// The API models were written without nullable annotations: a missing text is not a model error.
+services.AddControllers(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true).AddJsonOptions(options =>
 {
     options.JsonSerializerOptions.Converters.Add(new JsonStringEnumConverter());
     options.JsonSerializerOptions.PropertyNameCaseInsensitive = true;
