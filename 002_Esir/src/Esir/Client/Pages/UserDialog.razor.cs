@@ -234,9 +234,7 @@ namespace Esir.Client.Pages
                 }
                 else
                 {
-                    // The update sends the signed-in user's role, replacing whatever role GetUser
-                    // returned for the edited user.
-                    user.Role = AuthService.AppUser.Role;
+                    // The update sends the role GetUser returned for the edited user.
                     await apiCalls.UpdateUser(user);
                 }
 
