@@ -43,6 +43,7 @@ namespace Esir.Core
         private readonly IReportGenerator _ReportGenerator;
         private readonly IPrinter _Printer;
         private readonly IEsirStatusService _EsirStatusService;
+        private readonly IEsirLoggingControllerService _EsirLoggingControllerService;
         public EsirRequestProcessor(
             ILogger<EsirRequestProcessor> logger,
             ISdcApiCalls sdcApiCalls,
@@ -56,7 +57,8 @@ namespace Esir.Core
             IEsirStatusService esirStatusService, 
             IReportService reportService, 
             IReportGenerator reportGenerator,
-            IPrinter printer)
+            IPrinter printer,
+            IEsirLoggingControllerService esirLoggingControllerService = null)
         {
             _Logger = logger;
             _SdcApiCalls = sdcApiCalls;
@@ -71,6 +73,7 @@ namespace Esir.Core
             _ReportGenerator = reportGenerator;
             _Printer = printer;
             _EsirStatusService = esirStatusService;
+            _EsirLoggingControllerService = esirLoggingControllerService;
         }
 
         /// <summary>
@@ -197,6 +200,7 @@ namespace Esir.Core
             };
 
             await _PersistanceService.UpdateSettings(dbSettings);
+            _EsirLoggingControllerService.UpdateServerLogLevel(settings.LogLevel);
             await _EsirSettingsService.RefreshSettingsAsync();
         }
 
