@@ -41,7 +41,8 @@ else
 }
 services.AddHttpClient("sdcServer");
 services.AddHttpClient<IPrintingService, PrintingService>();
-services.AddControllers().AddJsonOptions(options =>
+// The API types were written without nullable annotations: a string left null is not a missing field.
+services.AddControllers(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true).AddJsonOptions(options =>
 {
     options.JsonSerializerOptions.Converters.Add(new JsonStringEnumConverter());
     options.JsonSerializerOptions.PropertyNameCaseInsensitive = true;

@@ -110,7 +110,8 @@ public class EsirApiCalls : IEsirApiCalls
     public Task UpdatePaymentType(EsirPaymentType paymentType) => Send(HttpMethod.Post, "Esir/UpdatePaymentType", paymentType);
     public Task UpdateSettings(EsirSettings settings) => Send(HttpMethod.Post, "Esir/UpdateSettings", settings);
     public Task UpdateUser(UserDTO user) => Send(HttpMethod.Post, "User/UpdateUser", user);
-    public Task<string> VerifyPin(string pin) => ReadText("Esir/VerifyPin", pin);
+    // The server passes the device's JSON string ("0100" with its quotes) on as plain text.
+    public async Task<string> VerifyPin(string pin) => (await ReadText("Esir/VerifyPin", pin))?.Trim('"');
 
     /// <summary>
     /// The text to show for a refused call: the EsirErrorResponse's message followed by its
