@@ -58,7 +58,7 @@ namespace Esir.Core
             IReportService reportService, 
             IReportGenerator reportGenerator,
             IPrinter printer,
-            IEsirLoggingControllerService esirLoggingControllerService = null)
+            IEsirLoggingControllerService esirLoggingControllerService)
         {
             _Logger = logger;
             _SdcApiCalls = sdcApiCalls;

@@ -43,7 +43,7 @@ public class InvoiceJobTests
             null, null, printing, null,
             Fake<IEsirLicencingService>.With(("GetInfo", _ => new EsirLicenceInfo())),
             Fake<IEsirStatusService>.With(("GetStatus", _ => Task.FromResult(new EsirStatus()))),
-            null, null, null);
+            null, null, null, null);
 
     private static IssueInvoiceRequest SampleRequest()
     {

@@ -90,7 +90,7 @@ public class InvoiceRulesTests
     [Fact]
     public void ErrorResponsesCarryTheCodeOfTheirCause()
     {
-        var processor = new EsirRequestProcessor(NullLogger<EsirRequestProcessor>.Instance, null, null, null, null, null, null, null, null, null, null, null, null);
+        var processor = new EsirRequestProcessor(NullLogger<EsirRequestProcessor>.Instance, null, null, null, null, null, null, null, null, null, null, null, null, null);
         var sdcError = new SdcApiCallErrorException(new ErrorResponse
         {
             Message = "Unknown tax label 'X'",

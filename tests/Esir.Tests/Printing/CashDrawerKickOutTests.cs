@@ -27,7 +27,7 @@ public class CashDrawerKickOutTests
             Fake<IEsirPersistenceService>.With(("GetEsirInvoice", _ => Task.FromResult(invoice))),
             Fake<IEsirSettingsService>.With(("GetSettings", _ => _Settings)), null, null,
             Fake<IPrintingService>.With(("PrintDocument", a => { _Sent.Add((PrintDocument)a[0]!); return Task.CompletedTask; })),
-            null, null, null, null, null, null);
+            null, null, null, null, null, null, null);
     }
 
     [Theory]
