@@ -3,6 +3,9 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 
+// The servers and stand-ins the tests start take free ports one after another, never at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Esir.Tests.Server;
 
 /// <summary>
