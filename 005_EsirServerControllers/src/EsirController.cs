@@ -458,7 +458,7 @@ public class EsirController : ControllerBase
     }
 
     [HttpPost]
-    public async Task<IActionResult> GetLastAdvanceInvoice([FromBody] string invoiceNumber)
+    public async Task<IActionResult> GetLastAdvanceInvoice([FromBody] string? invoiceNumber)
     {
         var invoice = await _EsirRequestProcessor.GetLastAdvanceInvoice(invoiceNumber);
         if (invoice == null)

@@ -1,8 +1,10 @@
 using Bunit;
 using Esir.Api;
+using Esir.Api.Sdc;
 using Esir.Api.User;
 using Esir.Client;
 using Esir.Client.Components;
+using Esir.Client.Models;
 using Esir.Client.Pages;
 using Esir.Tests.Core;
 using Microsoft.Extensions.DependencyInjection;
@@ -23,6 +25,7 @@ public class PagesADialogTests
         context.Services.AddMudServices();
         context.Services.AddSingleton(api);
         context.Services.AddSingleton(Fake<IAuthenticationService>.With(("get_AppUser", _ => new AppUser { UserName = "admin", Role = "admin" })));
+        context.Render<MudPopoverProvider>();
         var provider = context.Render<MudDialogProvider>();
         provider.InvokeAsync(() => context.Services.GetRequiredService<IDialogService>().ShowAsync<T>("", parameters));
         provider.WaitForElement("input");
@@ -59,5 +62,19 @@ public class PagesADialogTests
         accept().Click();
 
         provider.WaitForAssertion(() => Assert.Equal(("kg", "kilogram"), (created.Single().Code, created.Single().Description)));
+    }
+
+    [Fact]
+    public async Task AReferenceIsNotAcceptedWithANumberOfTheWrongForm()
+    {
+        await using var context = new BunitContext();
+        var provider = Open<AddReference>(context, Fake<IEsirApiCalls>.With(), new DialogParameters
+        {
+            ["RefData"] = new InvoiceReferenceData(), ["TransactionType"] = TransactionType.Refund, ["InvoiceType"] = InvoiceType.Normal
+        });
+
+        provider.FindAll("input")[0].Input("ABC-123");
+
+        provider.WaitForAssertion(() => Assert.True(provider.FindAll("button").Single(b => b.TextContent.Contains("Prihvati")).HasAttribute("disabled")));
     }
 }

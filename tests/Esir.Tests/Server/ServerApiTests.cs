@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using Esir.Api;
 using Esir.Api.User;
+using Esir.Client.Services;
 
 namespace Esir.Tests.Server;
 
@@ -12,6 +13,12 @@ public class ServerApiTests : IClassFixture<EsirServerFactory>
     public ServerApiTests(EsirServerFactory factory)
     {
         _Client = factory.CreateClient();
+    }
+
+    [Fact]
+    public async Task ALastAdvanceInvoiceWithoutANumberReadsAsNotFound()
+    {
+        Assert.Null(await new EsirApiCalls(_Client).GetLastAdvanceInvoice(null!));
     }
 
     [Fact]

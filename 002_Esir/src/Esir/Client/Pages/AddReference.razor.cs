@@ -55,6 +55,7 @@ namespace Esir.Client.Pages
 
 
         MudForm form = new();
+        private bool success;
         private IEnumerable<string> ValidateRefDocNumber(string ReferentDocumentNumber)
         {
             if (string.IsNullOrWhiteSpace(ReferentDocumentNumber))
@@ -142,6 +143,11 @@ namespace Esir.Client.Pages
                     _AdvancedPaymentTaxAmount = await CalculateTax(_RefInvoiceId);
                 }
                 _UsingVoucher = referentInvoice.IsVoucher;
+                // The picked values reach the fields at the next render. The form is validated
+                // after it, so that a valid pick counts as filled in.
+                StateHasChanged();
+                await Task.Yield();
+                await form.Validate();
             }
         }
 

@@ -264,7 +264,7 @@ namespace Esir.Client.Pages
                 builder.AddAttribute(33, "OnClearButtonClick", EventCallback.Factory.Create<MouseEventArgs>(this, ClearTransactionType));
                 builder.AddAttribute(34, "Text", _TransactionType.TransactionTypeText);
                 builder.AddAttribute(35, "Value", _TransactionType);
-                builder.AddAttribute(36, "ValueChanged", EventCallback.Factory.Create<TransactionTypeEnumWrapper>(this, value => _TransactionType = value));
+                builder.AddAttribute(36, "ValueChanged", EventCallback.Factory.Create<TransactionTypeEnumWrapper>(this, value => _TransactionType = value ?? new() { TransactionTypeEnum = null }));
                 builder.AddAttribute(37, "ChildContent", (RenderFragment)(options =>
                 {
                     foreach (var item in _TransactionTypes)

@@ -411,9 +411,13 @@ public partial class ItemLookupComponent : ComponentBase
         }
     }
 
-    void GtinChanged(string gtin)
+    async Task GtinChanged(string gtin)
     {
         _BarCode = gtin;
+        // The field is rendered once with the scanned code, so that the empty text Reset gives it
+        // afterwards is a change it is told of.
+        StateHasChanged();
+        await Task.Yield();
         // Clearing the barcode field also clears the whole entry row.
         if (string.IsNullOrEmpty(gtin))
         {
