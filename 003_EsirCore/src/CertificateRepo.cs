@@ -10,7 +10,7 @@ namespace Esir.Core
         {
             try
             {
-                var selectedStore = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                var selectedStore = new X509Store(StoreName.My, OperatingSystem.IsWindows() ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
                 selectedStore.Open(OpenFlags.OpenExistingOnly);
                 // With validOnly: true, expired or untrusted certificates are skipped, so they
                 // fail the same way as a thumbprint that is not in the store. When nothing
@@ -27,14 +27,15 @@ namespace Esir.Core
         }
 
         /// <summary>
-        /// Lists every certificate in the machine's personal store, including invalid ones. The
-        /// Thumbprint returned here is the value GetCertificate expects.
+        /// Lists every certificate in the personal store (the machine's on Windows, the current user's
+        /// elsewhere), including invalid ones. The Thumbprint returned here is the value
+        /// GetCertificate expects.
         /// </summary>
         public IEnumerable<CertificateInfo> GetCertificates()
         {
             try
             {
-                var selectedStore = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                var selectedStore = new X509Store(StoreName.My, OperatingSystem.IsWindows() ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
                 selectedStore.Open(OpenFlags.OpenExistingOnly);
                 var certificates = selectedStore.Certificates;
                 selectedStore.Close();
