@@ -49,10 +49,9 @@ namespace Esir.Api
         public decimal? AdvancedPaymentAmount { get; set; }
         public decimal? AdvancedPaymentTaxAmount { get; set; }
         /// <summary>
-        /// Total 100 with an advance of 30 gives 70. With no advance, the null difference becomes
-        /// 0.
+        /// Total 100 with an advance of 30 gives 70. With no advance, the whole total remains.
         /// </summary>
-        public decimal RemainedToPay => (TotalAmount - AdvancedPaymentAmount) ?? 0;
+        public decimal RemainedToPay => TotalAmount - (AdvancedPaymentAmount ?? 0);
         public string TextBefore { get; set; }
         public string TextAfter { get; set; }
         public bool IsFiscalInvoice { get; set; }

@@ -17,13 +17,13 @@ public class InvoiceTypeEnumWrapper
     }
 
     /// <summary>
-    /// Equality looks only at the wrapped value.
+    /// Equality looks only at the wrapped value; null or another type is never equal.
     /// </summary>
     public override bool Equals(object? obj)
     {
         var cast = obj as InvoiceTypeEnumWrapper;
 
-        return (cast is null ? null : cast.InvoiceTypeEnum) == InvoiceTypeEnum;
+        return cast is not null && cast.InvoiceTypeEnum == InvoiceTypeEnum;
     }
 
     /// <summary>
