@@ -15,6 +15,7 @@ public class EsirController : ControllerBase
     private readonly TimeSpan _TimeOffset = TimeSpan.FromSeconds(15);
     private static DateTime _LastAttentionTime;
     private static bool _LastAttention;
+    private static readonly SemaphoreSlim _AttentionLock = new(1, 1);
 
     public EsirController(IEsirRequestProcessor esirRequestProcessor, IReportService reportService)
     {
@@ -109,23 +110,33 @@ public class EsirController : ControllerBase
     [HttpGet]
     public async Task<ActionResult> Attention()
     {
-        if (_LastAttentionTime + _TimeOffset >= DateTime.Now)
-        {
-            return _LastAttention ? Ok() : BadRequest();
-        }
-
+        // One request at a time reads or refreshes the cached status, so the time and the result
+        // stay a pair and only one request reaches the device.
+        await _AttentionLock.WaitAsync();
         try
         {
-            await _EsirRequestProcessor.Attention();
-            _LastAttentionTime = DateTime.Now;
-            _LastAttention = true;
-            return Ok();
+            if (_LastAttentionTime + _TimeOffset >= DateTime.Now)
+            {
+                return _LastAttention ? Ok() : BadRequest();
+            }
+
+            try
+            {
+                await _EsirRequestProcessor.Attention();
+                _LastAttentionTime = DateTime.Now;
+                _LastAttention = true;
+                return Ok();
+            }
+            catch (Exception)
+            {
+                _LastAttention = false;
+                _LastAttentionTime = DateTime.Now;
+                return BadRequest();
+            }
         }
-        catch (Exception)
+        finally
         {
-            _LastAttention = false;
-            _LastAttentionTime = DateTime.Now;
-            return BadRequest();
+            _AttentionLock.Release();
         }
     }
 
@@ -431,6 +442,8 @@ public class EsirController : ControllerBase
         }
         catch (Exception)
         {
+            // The failure reaches the client as an error response, not as an empty report.
+            throw;
         }
         return Ok(detailedDailyReport);
     }

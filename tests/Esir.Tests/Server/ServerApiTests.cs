@@ -2,16 +2,23 @@ using System.Net;
 using System.Net.Http.Json;
 using Esir.Api;
 using Esir.Api.User;
+using Esir.Api.Invoice;
 using Esir.Client.Services;
+using Esir.Core;
+using Esir.Tests.Core;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Esir.Tests.Server;
 
 public class ServerApiTests : IClassFixture<EsirServerFactory>
 {
+    private readonly EsirServerFactory _Factory;
     private readonly HttpClient _Client;
 
     public ServerApiTests(EsirServerFactory factory)
     {
+        _Factory = factory;
         _Client = factory.CreateClient();
     }
 
@@ -51,5 +58,16 @@ public class ServerApiTests : IClassFixture<EsirServerFactory>
         var error = await response.Content.ReadFromJsonAsync<EsirErrorResponse>();
         Assert.Equal("04", error!.Code);
         Assert.Equal("Ime artikla mora biti popunjeno!", error.Details!.Single());
+    }
+
+    [Fact]
+    public async Task AFailedDetailedReportIsAnsweredWithAnErrorNotAnEmptyReport()
+    {
+        using var failing = _Factory.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddSingleton(Fake<IReportService>.With())));
+
+        var response = await failing.CreateClient().PostAsJsonAsync("Esir/CreateDetaildDailyReport", new DetailedReportRequest { DateFrom = DateTime.Today, DateTo = DateTime.Today });
+
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        Assert.NotNull((await response.Content.ReadFromJsonAsync<EsirErrorResponse>())!.Message);
     }
 }
