@@ -34,7 +34,7 @@ public class UserService : IUserService
                 Name = user.Name,
                 OperatorCode = user.OperatorCode,
                 Role = "user",
-                Password = GenerateMD5Hash(user.Password)
+                Password = HashPassword(user.Password)
             };
             await _PersistanceService.CreateUser(userDTO);
         }
@@ -43,14 +43,18 @@ public class UserService : IUserService
 
     public async Task<AppUser> Login(UserDTO appUser)
     {
-        appUser.Password = GenerateMD5Hash(appUser.Password);
         var user = await _PersistanceService.GetUser(appUser);
-        if (user == null || !user.Active)
+        if (user == null || !user.Active || !VerifyPassword(appUser.Password, user.Password))
         {
             throw new Exception("Korisniku nije dozvoljen pristup");
         }
         else
         {
+            // A password still stored as an unsalted MD5 hash is stored salted from this login on.
+            if (!user.Password.StartsWith(SaltedHashPrefix))
+            {
+                await UpdateUser(new UserDTO { Id = user.Id, Username = user.Username, Name = user.Name, OperatorCode = user.OperatorCode, Active = user.Active, Role = user.Role, Password = appUser.Password });
+            }
             return new AppUser
             {
                 UserName = user.Username,
@@ -79,7 +83,7 @@ public class UserService : IUserService
     {
         if (!String.IsNullOrEmpty(user.Password))
         {
-            user.Password = GenerateMD5Hash(user.Password);
+            user.Password = HashPassword(user.Password);
         }
         await _PersistanceService.UpdateUser(user);
     }
@@ -92,6 +96,36 @@ public class UserService : IUserService
     public async Task<bool> CheckIfUserExists(string username)
     {
         return (await _PersistanceService.CheckIfUserExists(username)) == null;
+    }
+
+    private const string SaltedHashPrefix = "PBKDF2$";
+
+    /// <summary>
+    /// A salted PBKDF2 (SHA-256) hash, stored as "PBKDF2$salt$hash" in hex.
+    /// </summary>
+    private static string HashPassword(string password)
+    {
+        var salt = RandomNumberGenerator.GetBytes(16);
+        var hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100_000, HashAlgorithmName.SHA256, 32);
+        return SaltedHashPrefix + Convert.ToHexString(salt) + "$" + Convert.ToHexString(hash);
+    }
+
+    /// <summary>
+    /// Checks a password against a stored salted hash, or against an unsalted MD5 hash stored before.
+    /// </summary>
+    private bool VerifyPassword(string password, string storedHash)
+    {
+        if (storedHash == null || password == null)
+        {
+            return false;
+        }
+        if (!storedHash.StartsWith(SaltedHashPrefix))
+        {
+            return storedHash == GenerateMD5Hash(password);
+        }
+        var parts = storedHash.Split('$');
+        var hash = Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromHexString(parts[1]), 100_000, HashAlgorithmName.SHA256, 32);
+        return CryptographicOperations.FixedTimeEquals(hash, Convert.FromHexString(parts[2]));
     }
 
     private string GenerateMD5Hash(string password)

@@ -616,11 +616,19 @@ public class EsirSQLitePersistenceService : IEsirPersistenceService
     public Task<UserDTO> CheckIfUserExists(string username) => GetUserByName(username);
 
     /// <summary>
-    /// The user with this name and password hash, or null. Whether the user is active is the
-    /// caller's check.
+    /// The user with this name, with its stored password hash, or null. Whether the password
+    /// matches and whether the user is active are the caller's checks.
     /// </summary>
-    public Task<UserDTO> GetUser(UserDTO user) => Run(async db => ToDto(await db.Users.AsNoTracking()
-        .FirstOrDefaultAsync(x => x.Username == user.Username && x.Password == user.Password)));
+    public Task<UserDTO> GetUser(UserDTO user) => Run(async db =>
+    {
+        var row = await db.Users.AsNoTracking().FirstOrDefaultAsync(x => x.Username == user.Username);
+        var dto = ToDto(row);
+        if (dto != null)
+        {
+            dto.Password = row.Password;
+        }
+        return dto;
+    });
 
     public Task CreateUser(UserDTO user) => Run(async db =>
     {

@@ -77,6 +77,14 @@ public class CataloguePersistenceTests : IAsyncLifetime
         Assert.Equal("Pera Perić", (await users.GetUserByName("pera")).Name);
         await Assert.ThrowsAsync<Exception>(() => users.Login(new UserDTO { Username = "pera", Password = "druga" }));
         Assert.Equal(2, (await users.GetUsers(new UserFilters())).Count);
+
+        // Passwords are stored salted: the same password twice gives two hashes, and the seeded
+        // admin's unsalted hash is replaced at its login.
+        await users.CreateUser(new User { Username = "mika", Password = "tajna", Name = "Mika", OperatorCode = "op2", Active = true });
+        var stored = new[] { "pera", "mika", "admin" }.Select(name => _Db.Service.GetUser(new UserDTO { Username = name }).Result.Password).ToList();
+        Assert.All(stored, hash => Assert.StartsWith("PBKDF2$", hash));
+        Assert.NotEqual(stored[0], stored[1]);
+        Assert.Equal("admin", (await users.Login(new UserDTO { Username = "admin", Password = "admin" })).Role);
     }
 
     [Fact]
