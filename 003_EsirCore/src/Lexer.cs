@@ -33,7 +33,7 @@ public class Lexer
 		{
 			line = _StreamReader.ReadLine();
 			// EndOfStream is already true after the last line is read, so that line is still
-			// parsed below unless it is empty or a dash comment.
+			// parsed below unless it is blank or a dash comment.
 			if (_StreamReader.EndOfStream)
 			{
 				break;
@@ -41,7 +41,7 @@ public class Lexer
 		} while (string.IsNullOrEmpty(line?.Trim()) || line!.StartsWith("-"));
 		if (_StreamReader.EndOfStream)
 		{
-			if (string.IsNullOrEmpty(line) || line.StartsWith("-"))
+			if (string.IsNullOrEmpty(line?.Trim()) || line.StartsWith("-"))
 			{
 				return (Token.Eof, null);
 			}

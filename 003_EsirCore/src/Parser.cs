@@ -211,7 +211,7 @@ public class Parser
 		{
 			_CommandToken = Token.PrintDailyReport;
 			Expect(Token.DateFrom);
-			if (!ParseDate(_Lexer.CurrentValue, out _DateFrom))
+			if (!ParseDate(_Lexer.CurrentValue, out _DateFrom) || _DateFrom == null)
 			{
 				throw new ParserException("PrintDailyRreport: Invalid date format");
 			}
@@ -253,8 +253,8 @@ public class Parser
 
 	/// <summary>
 	/// The field list is rescanned until a full pass matches nothing, so fields may come in any
-	/// order. A repeated date throws on Dictionary.Add. A date that fails to parse is consumed but
-	/// not stored.
+	/// order. A repeated date throws on Dictionary.Add. A date that is empty or fails to parse is
+	/// consumed but not stored, and a date not stored is a ParserException.
 	/// </summary>
 	private void ParsePeriodicReport()
 	{
@@ -265,13 +265,17 @@ public class Parser
 			foreach (var token in PERIODIC_REPORT_FILEDS)
 			{
 				var foundToken = Match(token);
-				if (foundToken && ParseDate(_Lexer.CurrentValue,out DateTime? value))
+				if (foundToken && ParseDate(_Lexer.CurrentValue,out DateTime? value) && value.HasValue)
 				{
 					_PeriodicReportFileds.Add(token,value.Value);
 				}
 				found |= foundToken;
 			}
 		} while (found);
+		if (!PERIODIC_REPORT_FILEDS.All(_PeriodicReportFileds.ContainsKey))
+		{
+			throw new ParserException("PrintPeriodicReport: Invalid or missing date");
+		}
 	}
 	private void ParseGetPeriodicItemsReport()
 	{
@@ -282,13 +286,17 @@ public class Parser
 			foreach (var token in PERIODIC_ITEMS_SOLD_REPORT_FILEDS)
 			{
 				var foundToken = Match(token);
-				if (foundToken && ParseDate(_Lexer.CurrentValue, out DateTime? value))
+				if (foundToken && ParseDate(_Lexer.CurrentValue, out DateTime? value) && value.HasValue)
 				{
 					_PeriodicReportFileds.Add(token, value.Value);
 				}
 				found |= foundToken;
 			}
 		} while (found);
+		if (!PERIODIC_ITEMS_SOLD_REPORT_FILEDS.All(_PeriodicReportFileds.ContainsKey))
+		{
+			throw new ParserException("GetPeriodicItemsReport: Invalid or missing date");
+		}
 	}
 	private void ParseCashierReport()
 	{
@@ -299,15 +307,21 @@ public class Parser
 			foreach (var token in CASHIER_REPORT_FILEDS)
 			{
 				var foundToken = Match(token);
-				if (foundToken && ParseDate(_Lexer.CurrentValue, out DateTime? value))
+				if (foundToken && token == Token.Cashier)
+				{
+					_CashierReportFileds.Add(Token.Cashier, (object)_Lexer.CurrentValue);
+				}
+				else if (foundToken && ParseDate(_Lexer.CurrentValue, out DateTime? value) && value.HasValue)
 				{
 					_CashierReportFileds.Add(token, (object)value.Value);
 				}
 				found |= foundToken;
 			}
-			_CashierReportFileds.Add(Token.Cashier, (object)_Lexer.CurrentValue);
-           found = false;
 		} while (found);
+		if (!CASHIER_REPORT_FILEDS.All(_CashierReportFileds.ContainsKey))
+		{
+			throw new ParserException("PrintCashierReport: Invalid or missing date or cashier");
+		}
 	}
 
 	private void InvoiceHeader()

@@ -61,6 +61,23 @@ public class FileModeTests
     }
 
     [Fact]
+    public void ReportRequestsTakeTheirFieldsInAnyOrderAndRejectMissingDates()
+    {
+        static string Lines(params string[] lines) => string.Concat(lines.Select(l => l.Contains(' ') ? l[..l.IndexOf(' ')].PadRight(30) + l[(l.IndexOf(' ') + 1)..] + "\n" : l + "\n"));
+
+        // The cashier may come first, and a last line of spaces ends the file like an empty one.
+        var cashier = Assert.IsType<CashierReportParameters>(Parse(Lines("PrintCashierReport", "Cashier Ana", "DateFrom 2025-01-01", "DateTo 2025-01-31") + "   "));
+        Assert.Equal(("Ana", new DateTime(2025, 1, 1), new DateTime(2025, 1, 31)), (cashier.CashierName, cashier.DateFrom, cashier.DateTo));
+        Assert.Equal("2025-01-01", Assert.IsType<CashierReportParameters>(Parse(Lines("PrintCashierReport", "DateFrom 2025-01-01", "DateTo 2025-01-31", "Cashier 2025-01-01"))).CashierName);
+
+        Assert.Throws<ParserException>(() => Parse(Lines("PrintCashierReport", "DateFrom 2025-01-01", "DateTo 2025-01-31")));
+        Assert.Throws<ParserException>(() => Parse(Lines("PrintPeriodicReport", "DateFrom 2025-01-01")));
+        Assert.Throws<ParserException>(() => Parse(Lines("PrintPeriodicReport", "DateFrom", "DateTo 2025-01-31")));
+        Assert.Throws<ParserException>(() => Parse(Lines("GetPeriodicItemsReport", "DateFrom 2025-13-01", "DateTo 2025-01-31")));
+        Assert.Throws<ParserException>(() => Parse(Lines("PrintDailyReport", "DateFrom")));
+    }
+
+    [Fact]
     public void ResponsesMatchTheExpectedFiles()
     {
         var settings = new EsirSettings { OutputFolder = Directory.CreateTempSubdirectory().FullName };
