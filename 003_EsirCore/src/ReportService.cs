@@ -276,10 +276,11 @@ namespace Esir.Core
 
             foreach (var invoice in invoices)
             {
-                // Reset for each invoice so a previous refund-of-refund amount cannot carry into
-                // this one.
+                // Reset for each invoice so a previous refund-of-refund amount or applied advance
+                // cannot carry into this one.
                 refundNormalRefundAmount = 0;
                 refundAdvaceRefundAmount = 0;
+                invAdvPaymentAmount = 0;
                 bool isSale = invoice.TransactionType == TransactionType.Sale;
                 bool isInvoiceTypeNormal = invoice.InvoiceType == InvoiceType.Normal;
                 bool isRefundAdvanceRefund = false;
@@ -546,10 +547,10 @@ namespace Esir.Core
                 }
                 else if (invoice.InvoiceType == InvoiceType.Advance)
                 {
-                    // Advance sales add the invoice TotalAmount, not the payment amount. Any
-                    // existing RefundAmount is reset to 0.
-                    adv.SaleAmount = isSale ? paymentIfo.SaleAmount + invoice.TotalAmount : paymentIfo.SaleAmount;
-                    adv.RefundAmount = 0;
+                    // Advance sales add the payment amount, as a new entry does. The existing
+                    // RefundAmount stays.
+                    adv.SaleAmount = isSale ? paymentIfo.SaleAmount + payment.Amount : paymentIfo.SaleAmount;
+                    adv.RefundAmount = paymentIfo.RefundAmount;
                 }
             }
         }
