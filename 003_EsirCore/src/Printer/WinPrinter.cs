@@ -50,9 +50,9 @@ namespace Esir.Core.Printer
 
         public void PrintPdf(byte[] pdfReport, string printerName)
         {
-            // The timestamp has second resolution, so two reports started in the same second share
-            // one file name.
-            string reportFileName = "Report" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".pdf";
+            // The timestamp has second resolution, so a unique suffix keeps two reports started in
+            // the same second in two files.
+            string reportFileName = "Report" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + Guid.NewGuid().ToString("N") + ".pdf";
             string tempReportPath = Path.Combine(_TempReportPath, reportFileName);
             string arguments = "\"" + tempReportPath + "\"";
 
@@ -67,7 +67,7 @@ namespace Esir.Core.Printer
             {
                 File.WriteAllBytes(tempReportPath, pdfReport);
 
-                var process = new Process();
+                using var process = new Process();
                 var startInfo = new ProcessStartInfo();
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 startInfo.FileName = _TempPrinterExePath;
@@ -76,7 +76,8 @@ namespace Esir.Core.Printer
                 process.StartInfo = startInfo;
                 // Waits for the tool to exit so the file is not deleted while it is still being
                 // read.
-                Process.Start(startInfo)!.WaitForExit();
+                using var printing = Process.Start(startInfo)!;
+                printing.WaitForExit();
             }
             finally
             {
