@@ -15,13 +15,13 @@ public class SdcApiCallErrorException : SdcApiCallException
     }
 
     /// <summary>
-    /// The message comes from the server's error. Each ModelState entry goes into Data keyed by
-    /// property, with its errors joined by ";". A repeated property makes Data.Add throw.
+    /// The message comes from the server's error. Each ModelState entry (if any) goes into Data
+    /// keyed by property, with its errors joined by ";". A repeated property makes Data.Add throw.
     /// </summary>
     public SdcApiCallErrorException(ErrorResponse error, HttpStatusCode? statusCode = null) : base(error.Message)
     {
         this.HttpStatusCode = statusCode;
-        foreach (var item in error.ModelState)
+        foreach (var item in error.ModelState ?? [])
         {
             this.Data.Add(item.Property, string.Join(";", item.Errors));
         }

@@ -67,7 +67,7 @@ public class SdcApiCalls : ISdcApiCalls
             headers.Add("RequestId", new List<string>() { request.RequestId });
         }
 
-        if (!String.IsNullOrEmpty(request.AcceptLanguages) && !String.IsNullOrEmpty(request.RequestId))
+        if (!String.IsNullOrEmpty(request.AcceptLanguages))
         {
             headers.Add("Accept-Language", new List<string>() { request.AcceptLanguages });
         }
@@ -172,26 +172,36 @@ public class SdcApiCalls : ISdcApiCalls
             contentString = "";
         }
         HttpContent content = new StringContent(contentString, Encoding.UTF8, "application/json");
-        HttpRequestMessage httpRequestMessage = CreateRequestMessage(method, apiRoute, content, headers);
+        using HttpRequestMessage httpRequestMessage = CreateRequestMessage(method, apiRoute, content, headers);
         try
         {
-            var response = await _HttpClient.SendAsync(httpRequestMessage);
+            using var response = await _HttpClient.SendAsync(httpRequestMessage);
             if (response.IsSuccessStatusCode)
             {
                 var json = await response.Content.ReadAsStringAsync();
                 return (json, response.StatusCode);
             }
 
-            throw new SdcApiCallErrorException(EsirJsonSerializer.Deserialize<ErrorResponse>(await response.Content.ReadAsStringAsync()), response.StatusCode);
+            // An error answer without a JSON error body (e.g. a service unavailable page) is still
+            // the device's error, with the default message.
+            ErrorResponse? error = null;
+            try
+            {
+                error = EsirJsonSerializer.Deserialize<ErrorResponse>(await response.Content.ReadAsStringAsync());
+            }
+            catch (JsonException)
+            {
+            }
+            throw error == null ? new SdcApiCallErrorException { HttpStatusCode = response.StatusCode } : new SdcApiCallErrorException(error, response.StatusCode);
         }
         catch (HttpRequestException httpRequestException)
         {
-            _Logger.LogError($"{method} - HttpRequestException", httpRequestException);
+            _Logger.LogError(httpRequestException, $"{method} - HttpRequestException");
             throw new SdcApiCallCommunicationException(httpRequestException);
         }
         catch (Exception ex)
         {
-            _Logger.LogError($"{method} - Exception", ex);
+            _Logger.LogError(ex, $"{method} - Exception");
             throw;
         }
     }

@@ -111,4 +111,24 @@ public class InvoiceRulesTests
         Assert.Equal(("04", "Internal Server Exception"), (other.Code, other.Message));
         Assert.Equal(new[] { "outer" + Environment.NewLine + "inner" }, other.Details);
     }
+
+    private class Answer(HttpStatusCode status, string body) : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(status) { Content = new StringContent(body) });
+    }
+
+    [Theory]
+    [InlineData("<html>Service Unavailable</html>")]
+    [InlineData("{\"message\":\"Busy\"}")]
+    public async Task ADeviceErrorWithoutAJsonErrorBodyIsStillADeviceError(string body)
+    {
+        var settings = Fake<IEsirSettingsService>.With(("GetSettings", _ => new Esir.Core.Models.EsirSettings { SdcType = SdcType.ESDC, SdcServiceHost = "localhost", SdcServicePort = 7500 }));
+        var sdc = new SdcApiCalls(Fake<ISdcHttpClientFactory>.With(("CreateClient", _ => new HttpClient(new Answer(HttpStatusCode.ServiceUnavailable, body)))),
+            NullLogger<SdcApiCalls>.Instance, settings, null!);
+
+        var error = await Assert.ThrowsAsync<SdcApiCallErrorException>(() => sdc.VerifyPin("1234"));
+
+        Assert.Equal(HttpStatusCode.ServiceUnavailable, error.HttpStatusCode);
+    }
 }
