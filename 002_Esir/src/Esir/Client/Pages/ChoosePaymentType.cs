@@ -151,14 +151,14 @@ namespace Esir.Client.Pages
 
                 builder.OpenComponent<MudNumericField<decimal?>>(14);
                 builder.AddAttribute(15, "ErrorText", "Nevalidan unos");
-                builder.AddAttribute(16, "tabindex", "item.Id");
+                builder.AddAttribute(16, "tabindex", item.Id);
                 builder.AddAttribute(17, "Style", " width:300px; font-size:25px; margin-left: 10px");
                 builder.AddAttribute(18, "Class", "numeric-input-right");
                 builder.AddAttribute(19, "Value", item.Value);
                 builder.AddAttribute(20, "Disabled", locked);
-                // Clearing the field arrives as null and is stored as 0, so the row still counts
-                // as entered.
-                builder.AddAttribute(21, "ValueChanged", EventCallback.Factory.Create<decimal?>(this, value => Calculate(value ?? 0m, item.Id)));
+                // Clearing the field arrives as null and is stored as null, so the row counts as
+                // left empty again.
+                builder.AddAttribute(21, "ValueChanged", EventCallback.Factory.Create<decimal?>(this, value => Calculate(value, item.Id)));
                 builder.AddAttribute(22, "Immediate", true);
                 builder.AddAttribute(23, "Margin", Margin.Dense);
                 builder.AddAttribute(24, "Variant", Variant.Outlined);
