@@ -281,21 +281,21 @@ public partial class ItemLookupComponent : ComponentBase
         if (_Item != null)
         {
             EsirItemGrid itemGrid = new EsirItemGrid();
-            // A scan always adds one unit. A line matching on both code and price is removed and
-            // _Item is re-added with the old quantity plus one, so that line moves to the end. For
-            // example, quantity 2 becomes 3.
+            // A scan always adds one unit. A line matching on both code and price is removed and a
+            // copy of _Item is added with the old quantity plus one, so that line moves to the end.
+            // For example, quantity 2 becomes 3. The grid never holds the catalog article itself.
             var existingItem = _GridItems.Where(x => x.Code == _Item.Code && x.UnitPrice == _Item.UnitPrice).FirstOrDefault();
             if (existingItem != null && existingItem.UnitPrice == _Item.UnitPrice)
             {
                 _GridItems.Remove(existingItem);
-                itemGrid = _Item;
+                itemGrid = MapEsirItemGrid();
                 itemGrid.Quantity = (existingItem.Quantity + decimal.One);
                 itemGrid.UnitPrice = _UnitPrice;
                 _GridItems.Add(itemGrid);
             }
             else
             {
-                itemGrid = _Item;
+                itemGrid = MapEsirItemGrid();
                 itemGrid.Quantity = decimal.One;
                 itemGrid.UnitPrice = _UnitPrice;
                 _GridItems.Add(itemGrid);
