@@ -116,11 +116,13 @@ namespace Esir.Client.Pages
             _TextAfterBefore.TextBefore = "";
         }
         /// <summary>
-        /// The grid, voucher mode and total came from the reference, so they are cleared with it.
+        /// The grid, voucher mode, total and the referenced receipt's id came from the reference,
+        /// so they are cleared with it.
         /// </summary>
         private void ClearReferentInvoiceData()
         {
             _ReferentInvoiceNumber = new InvoiceReferenceData();
+            _RefInvoiceId = null;
             _GridItems.Clear();
             _Invoice.AdvancedPaymentAmount = null;
             _Invoice.AdvancedPaymentTaxAmount = null;
@@ -239,7 +241,14 @@ namespace Esir.Client.Pages
             // The charge button stays disabled while issuing runs, which keeps a second click from
             // starting another receipt.
             IsVisibleChoosePaymentButton = true;
-            await CreateInvoice();
+            try
+            {
+                await CreateInvoice();
+            }
+            catch (Exception ex)
+            {
+                Snackbar.Add(ex.Message, Severity.Error);
+            }
             IsVisibleChoosePaymentButton = false;
         }
         private void Reset()
@@ -563,7 +572,7 @@ namespace Esir.Client.Pages
             // text entered before.
             _TextAfterBefore = new TextAfterBefore();
             var settings = await ApiCalls.GetSettings();
-            _UseTemplate = settings.UseTemplate;
+            _UseTemplate = settings?.UseTemplate ?? false;
             if(settings is not null && settings.UseTemplate)
             {
                 _TextAfterBeforeTemplate = new TextAfterBefore()
@@ -578,7 +587,7 @@ namespace Esir.Client.Pages
             // Only the first entry's categories are used. These rates feed the zero-rate check for
             // vouchers.
             var taxRates = await ApiCalls.GetAndSaveTaxRates();
-            if(taxRates != null)
+            if(taxRates != null && taxRates.Any())
                 _TaxRates = taxRates.FirstOrDefault().TaxCategories.SelectMany(x => x.TaxRates).ToList();
         }
         #endregion
@@ -698,8 +707,8 @@ namespace Esir.Client.Pages
                     VoucherAmount = refDataResult.VoucherAmount.Value;
                 }
 
-                // A new reference without an id keeps the id from an earlier reference. With no id
-                // at all, nothing is loaded and the total is not recalculated.
+                // A reference without an id (an earlier one's id is cleared with it) loads nothing,
+                // and the total is not recalculated.
                 if (refDataResult.RefInvoiceId.HasValue)
                 {
                     _RefInvoiceId = refDataResult.RefInvoiceId;
