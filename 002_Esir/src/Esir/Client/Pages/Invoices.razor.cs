@@ -168,6 +168,9 @@ namespace Esir.Client.Pages
                 filters.SdcTimeFrom = _InvoiceFilterState.DateFrom;
                 filters.SdcTimeTo = _InvoiceFilterState.DateTo;
                 _InvoiceNumber = filters.InvoiceNumber = _InvoiceFilterState.InvoiceNumber;
+                // The defective checkbox is not shown in lookup mode, so its saved value is not
+                // applied there.
+                filters.ShowDefective = !Lookup && _InvoiceFilterState.ShowDefective;
                 if (_InvoiceFilterState.TransactionType is not null)
                 {
                     _TransactionType = new(_InvoiceFilterState.TransactionType.Value);
@@ -299,8 +302,8 @@ namespace Esir.Client.Pages
                 builder.AddAttribute(57, "DateChanged", EventCallback.Factory.Create<DateTime?>(this, value => filters.SdcTimeTo = value));
                 builder.CloseComponent();
 
-                // In lookup mode the invoice number field and the defective checkbox are left out.
-                // The filter values they last set are still sent with each search.
+                // In lookup mode the invoice number field and the defective checkbox are left out,
+                // and their saved values are not sent with the search.
                 if (!Lookup)
                 {
                     builder.OpenComponent<MudTextField<string>>(58);
@@ -373,9 +376,8 @@ namespace Esir.Client.Pages
                 {
                     AddCell(row, 0, "Rbr.", context.TotalCounterText);
                     AddCell(row, 1, "PFR br. računa", context.InvoiceNumber);
-                    // A null SdcDateTime is turned into DateTime.MinValue by Convert, so unsigned
-                    // rows show that date.
-                    AddCell(row, 2, "Datum izdavanja", Convert.ToDateTime(context.SdcDateTime).ToString("dd.MM.yyyy. HH:mm:ss"));
+                    // Unsigned rows have no SdcDateTime and show an empty date.
+                    AddCell(row, 2, "Datum izdavanja", context.SdcDateTime == null ? "" : Convert.ToDateTime(context.SdcDateTime).ToString("dd.MM.yyyy. HH:mm:ss"));
                     AddCell(row, 3, "Vrsta računa", context.InvoiceTypeText);
                     AddCell(row, 4, "Tip transakcije", context.TransactionTypeText);
                     AddCell(row, 5, "Iznos", context.TotalAmountToString, "text-align:right");
@@ -571,8 +573,8 @@ namespace Esir.Client.Pages
                         {
                             _TransactionType = new() { TransactionTypeEnum = Esir.Api.Sdc.TransactionType.Sale };
                         }
-                        await Search();
                     }
+                    await Search();
                 }
                 else
                 {
@@ -640,14 +642,22 @@ namespace Esir.Client.Pages
 
         #region Filters
         /// <summary>
-        /// OnKeyUp is async void, so an exception thrown by Search is not caught by the caller.
-        /// Only the Enter and NumpadEnter keys start a search.
+        /// Only the Enter and NumpadEnter keys start a search. A failed search is shown in the
+        /// snackbar and leaves an empty list, so the filters stay on screen.
         /// </summary>
-        public async void OnKeyUp(KeyboardEventArgs e)
+        public async Task OnKeyUp(KeyboardEventArgs e)
         {
             if (e.Code == "Enter" || e.Code == "NumpadEnter")
             {
-                await Search();
+                try
+                {
+                    await Search();
+                }
+                catch (Exception ex)
+                {
+                    invoices = new();
+                    Snackbar.Add(ex.Message, Severity.Error);
+                }
             }
         }
         #endregion Filters
@@ -671,7 +681,7 @@ namespace Esir.Client.Pages
             // known types are sent.
             filters.TransactionType = _TransactionType?.TransactionTypeEnum;
             filters.InvoiceType = new();
-            filters.InvoiceNumber = _InvoiceNumber;
+            filters.InvoiceNumber = Lookup ? null : _InvoiceNumber;
             if (_SelectedInvoiceTypes is null)
             {
                 foreach (var item in _InvoiceTypes)
@@ -733,11 +743,9 @@ namespace Esir.Client.Pages
             _SelectedInvoiceTypes = new List<InvoiceTypeEnumWrapper>();
             _TransactionType = new() { TransactionTypeEnum = null };
 
-            // These two keys differ from the "InvoiceFilterState" key that SetInvoicesFilters
-            // reads. That saved state is left untouched here, and Dispose writes it again when the
-            // page is left outside lookup mode.
-            await SessionStorageService.RemoveItem("SdcDateFrom");
-            await SessionStorageService.RemoveItem("SdcDateTo");
+            // The saved state is removed, and Dispose writes it again when the page is left
+            // outside lookup mode.
+            await SessionStorageService.RemoveItem("InvoiceFilterState");
         }
 
         private void SetSelectedInvoice(EsirInvoiceView item)
@@ -826,7 +834,7 @@ namespace Esir.Client.Pages
                 var req = new CheckIsInvoiceSignedRequest() { InvoiceId = invoiceId, RequestId = requestId };
                 var invoiceNumber = await ApiCalls.CheckIsInvoiceSigned(req);
                 Snackbar.Add($"Uspešno isčitan račun broj {invoiceNumber}", Severity.Info);
-                StateHasChanged();
+                await GetInvoices();
             }
             catch (Exception e)
             {
@@ -838,14 +846,19 @@ namespace Esir.Client.Pages
 
         private async Task Printinvoice(int invoiceId)
         {
-            // IsPrinting disables every print button and shows the wait cursor. If PrintInvoice
-            // throws, the flag is never reset, and the buttons stay disabled until the page is
-            // loaded again.
+            // IsPrinting disables every print button and shows the wait cursor. A failed print is
+            // shown in the snackbar, and the flag is reset either way.
             IsPrinting = true;
+            try
+            {
+                await ApiCalls.PrintInvoice(invoiceId);
 
-            await ApiCalls.PrintInvoice(invoiceId);
-
-            Snackbar.Add($"Račun poslat na štampu.", Severity.Info);
+                Snackbar.Add($"Račun poslat na štampu.", Severity.Info);
+            }
+            catch (Exception e)
+            {
+                Snackbar.Add(e.Message, Severity.Error);
+            }
             IsPrinting = false;
             await InvokeAsync(StateHasChanged);
         }
@@ -922,10 +935,11 @@ namespace Esir.Client.Pages
 
             foreach (var item in _PaymentTypes)
             {
-                // This return leaves the whole method on the first repeated payment type. Later
-                // payment types are not added, and StateHasChanged is skipped. For example, types
-                // [Cash, Card, Cash, Check] give Cash and Card only.
-                if (_PaymentMethods.Any(x => (int)x.PaymentType == item.PaymentType)) return;
+                // A repeated payment type adds its amount to the entry already made for that type,
+                // so no payment is dropped. For example, [Cash 10, Card 20, Cash 5, Check 1] give
+                // Cash 15, Card 20 and Check 1.
+                var same = _PaymentMethods.FirstOrDefault(x => (int)x.PaymentType == item.PaymentType);
+                if (same is not null) { same.Amount += item.Amount; continue; }
                 _PaymentMethods.Add(new() { Amount = item.Amount, PaymentType = (PaymentType)item.PaymentType });
             }
             await InvokeAsync(StateHasChanged);
@@ -934,9 +948,9 @@ namespace Esir.Client.Pages
         private string SelectedRowClassFunc(EsirInvoiceView element, int rowNumber)
         {
             // Each render pass calls this once per row. The first row that matches the selection
-            // gets "selected" and its number is remembered. When that same row number comes round
-            // again on the next pass, the mark is cleared and the row gets no class that time.
-            if (selectedRowNumber == rowNumber)
+            // gets "selected" and its number is remembered. When that row number comes round again
+            // and the row is no longer the selection, the mark is cleared and the row gets no class.
+            if (selectedRowNumber == rowNumber && !element.Equals(mudTable.SelectedItem))
             {
                 selectedRowNumber = -1;
                 return string.Empty;
