@@ -83,14 +83,14 @@ public class InvoicePagesFindsTests : IAsyncLifetime
     public void AFailedPrintIsShownAndFreesThePrintButtons()
     {
         Start(("SearchInvoices", _ => Task.FromResult(new List<EsirInvoiceView> { Signed() })),
-            ("PrintInvoice", _ => Task.FromException(new HttpRequestException("Štampač nije dostupan"))));
+            ("PrintInvoice", _ => Task.Run(async () => { await Task.Delay(50); throw new HttpRequestException("Štampač nije dostupan"); })));
         var page = _Context.Render<Invoices>();
         var print = () => page.FindAll("tbody tr button")[2];
 
         print().Click();
 
         page.WaitForAssertion(() => Assert.Contains("Štampač nije dostupan", Shown));
-        Assert.False(print().HasAttribute("disabled"));
+        page.WaitForAssertion(() => Assert.False(print().HasAttribute("disabled")));
     }
 
     [Fact]

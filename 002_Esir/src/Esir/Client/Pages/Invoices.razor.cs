@@ -535,10 +535,8 @@ namespace Esir.Client.Pages
             builder.OpenRegion(sequence);
             builder.OpenComponent<MudIconButton>(0);
             builder.AddAttribute(1, "Color", Color.Primary);
-            if (disabled)
-            {
-                builder.AddAttribute(2, "Disabled", true);
-            }
+            // Always passed, so that a button disabled on one render is enabled again on the next.
+            builder.AddAttribute(2, "Disabled", disabled);
             builder.AddAttribute(3, "Icon", icon);
             builder.AddAttribute(4, "Size", Size.Small);
             builder.AddAttribute(5, "OnClick", onClick);
