@@ -19,6 +19,7 @@ namespace Esir.Client.Pages
     {
         [Inject] private IEsirApiCalls ApiCalls { get; set; }
         [Inject] private IDialogService DialogService { get; set; }
+        [Inject] private ISnackbar Snackbar { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -64,12 +65,12 @@ namespace Esir.Client.Pages
         private async void ImportItemsCsv(InputFileChangeEventArgs e)
         {
 
-            var file = e.File;
+            var file = e.GetMultipleFiles(e.FileCount)[0];
             // Only this content type is imported; any other file is ignored with no message.
             if (file.ContentType == "application/vnd.ms-excel")
             {
                 // The whole file is buffered in memory at its reported size; with multiple
-                // selected, only e.File, the first one, is read.
+                // selected, only the first one is read.
                 byte[] buffer = new byte[file.Size];
                 string exportWhat = "Export";
                 // Ticks make the name unique per call, for example
@@ -95,8 +96,9 @@ namespace Esir.Client.Pages
                 {
                     await ApiCalls.ImportExcel(fileChunk);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Snackbar.Add(ex.Message, Severity.Error);
                 }
             }
             // InvokeAsync is used because this async void handler may continue off the renderer's

@@ -44,8 +44,16 @@ namespace Esir.Client.Pages.Reports
             _EsirInvoiceDetaildDailyReport = null;
             // Keeps the Show button disabled until the response arrives.
             _IsLoading = true;
-            _EsirInvoiceDetaildDailyReport = await ApiCalls.GetDailyDetailedReport(detailedDailyReportRequest);
-            _ShowReport = true;
+            try
+            {
+                _EsirInvoiceDetaildDailyReport = await ApiCalls.GetDailyDetailedReport(detailedDailyReportRequest);
+                _ShowReport = true;
+            }
+            catch (Exception ex)
+            {
+                _ShowReport = false;
+                Alert.Add(ex.Message, Severity.Error);
+            }
             _IsLoading = false;
             // An async void handler cannot be awaited by the click callback, so the page must
             // request its own re-render.
