@@ -123,7 +123,7 @@ namespace Esir.Client.Components
             await OnAddEvent.InvokeAsync();
         }
 
-        private async void Close()
+        private async Task Close()
         {
             await OnCloseEvent.InvokeAsync();
         }
