@@ -9,7 +9,7 @@ namespace Esir.Client.Components
     /// Message dialog. The first button closes with DialogResult.Ok(true), and the optional second
     /// button cancels. With a nonzero Timer, the dialog confirms itself after the countdown.
     /// </summary>
-    public class DialogComponent : ComponentBase
+    public class DialogComponent : ComponentBase, IDisposable
     {
         private const string Styles =
             "<style>\r\n" +
@@ -37,7 +37,7 @@ namespace Esir.Client.Components
 
         /// <summary>
         /// Created only on the first render and only when Timer is nonzero. The callback disposes
-        /// it just before the automatic submit.
+        /// it just before the automatic submit, and Dispose when the dialog goes away first.
         /// </summary>
         private System.Threading.Timer countdownTimer;
 
@@ -117,6 +117,7 @@ namespace Esir.Client.Components
 
         void Submit() => MudDialog.Close(DialogResult.Ok(true));
         void Cancel() => MudDialog.Cancel();
+        public void Dispose() => countdownTimer?.Dispose();
 
         protected override void OnAfterRender(bool firstRender)
         {
