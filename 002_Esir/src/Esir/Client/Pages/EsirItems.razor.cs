@@ -101,33 +101,33 @@ namespace Esir.Client.Pages
             // files, and those are rejected here.
             if (contentType == "text/csv")
             {
-                // The whole file is held in memory at once, sized from the browser-reported
-                // length. A file over int.MaxValue bytes cannot fit in one array.
-                var buffer = new byte[file.Size];
-                var fileObjectName = "Export";
-                // Ticks make the server-side name differ per import, e.g.
-                // Export-638000000000000000.csv.
-                var newFileNameWithoutPath = fileObjectName + "-" + DateTime.Now.Ticks + ".csv";
-                // Int64.MaxValue lifts the default maximum size that OpenReadStream otherwise
-                // enforces.
-                using (var stream = file.OpenReadStream(Int64.MaxValue))
-                {
-                    var totalRead = 0;
-                    // ReadAsync may return fewer bytes than asked, so reading loops until the
-                    // buffer is full or the stream ends early.
-                    while (totalRead < buffer.Length)
-                    {
-                        var read = await stream.ReadAsync(buffer.AsMemory(totalRead));
-                        if (read == 0)
-                            break;
-                        totalRead += read;
-                    }
-                }
-
-                var fileChunk = new FileChunk() {Data=buffer,  FileNameNoPath= newFileNameWithoutPath };
-
                 try
                 {
+                    // The whole file is held in memory at once, sized from the browser-reported
+                    // length. A file over int.MaxValue bytes cannot fit in one array.
+                    var buffer = new byte[file.Size];
+                    var fileObjectName = "Export";
+                    // Ticks make the server-side name differ per import, e.g.
+                    // Export-638000000000000000.csv.
+                    var newFileNameWithoutPath = fileObjectName + "-" + DateTime.Now.Ticks + ".csv";
+                    // Int64.MaxValue lifts the default maximum size that OpenReadStream otherwise
+                    // enforces.
+                    using (var stream = file.OpenReadStream(Int64.MaxValue))
+                    {
+                        var totalRead = 0;
+                        // ReadAsync may return fewer bytes than asked, so reading loops until the
+                        // buffer is full or the stream ends early.
+                        while (totalRead < buffer.Length)
+                        {
+                            var read = await stream.ReadAsync(buffer.AsMemory(totalRead));
+                            if (read == 0)
+                                break;
+                            totalRead += read;
+                        }
+                    }
+
+                    var fileChunk = new FileChunk() {Data=buffer,  FileNameNoPath= newFileNameWithoutPath };
+
                     await ApiCalls.ImportItemsCsv(fileChunk);
 
                     Snackbar.Add("Importivanje zavrseno", Severity.Info);
@@ -159,7 +159,7 @@ namespace Esir.Client.Pages
                 DialogOptions options = new DialogOptions() { CloseOnEscapeKey = true, Position = DialogPosition.Center, MaxWidth = MaxWidth.ExtraLarge,NoHeader=true };
                 DialogParameters parameters = new DialogParameters();
                 parameters.Add("IsNew", true);
-                var result = await DialogService.Show<ItemDialog>("", parameters).Result;
+                var result = await DialogService.Show<ItemDialog>("", parameters, options).Result;
 
                 // Only an added item (Data true) triggers the message and reload. A non-bool Data
                 // would throw and end up in the catch.
@@ -204,7 +204,7 @@ namespace Esir.Client.Pages
                 DialogOptions options = new DialogOptions() { CloseOnEscapeKey = true, Position = DialogPosition.Center, MaxWidth = MaxWidth.ExtraLarge, NoHeader = true };
                 DialogParameters parameters = new DialogParameters();
                 parameters.Add("Id", Id);
-                var result = await DialogService.Show<ItemDialog>("", parameters).Result;
+                var result = await DialogService.Show<ItemDialog>("", parameters, options).Result;
 
                 // Any non-cancelled close counts as a successful edit, whatever the dialog
                 // returns.
