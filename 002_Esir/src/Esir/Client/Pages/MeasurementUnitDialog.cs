@@ -116,8 +116,9 @@ namespace Esir.Client.Pages
             try
             {
                 // The empty DTO is assigned before the await. The first render can then show the
-                // form, and a failed fetch still leaves an object to edit.
-                _MeasurementUnitDTO = new MeasurementUnitDTO();
+                // form, and a failed fetch still leaves an object to edit, keyed to the unit being
+                // edited.
+                _MeasurementUnitDTO = new MeasurementUnitDTO { Id = MesurmentUnitId ?? 0 };
 
                 if (MesurmentUnitId != null)
                 {
