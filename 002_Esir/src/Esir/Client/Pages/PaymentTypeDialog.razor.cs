@@ -26,6 +26,7 @@ namespace Esir.Client.Pages
         [Inject] private IDialogService DialogService { get; set; }
         [CascadingParameter] private MudDialogInstance MudDialog { get; set; }
         private bool success;
+        private bool _Saving;
         private string _Code { get; set; }
         private string _Name { get; set; }
         private int _FiscalId { get; set; }
@@ -146,9 +147,8 @@ namespace Esir.Client.Pages
         }
 
         /// <summary>
-        /// In edit mode this writes into the same instance that was passed as the parameter. In add
-        /// mode it assigns PaymentType, so any later SaveOrUpdate call on this component takes the
-        /// Update path.
+        /// In edit mode this returns a copy with the passed instance's Id, so a failed update leaves
+        /// the caller's object unchanged. In add mode it assigns PaymentType.
         /// </summary>
         private EsirPaymentType SaveToDto()
         {
@@ -162,10 +162,7 @@ namespace Esir.Client.Pages
                 };
                 return PaymentType;
             }
-            PaymentType.FiskalId = _FiscalId;
-            PaymentType.Name = _Name;
-            PaymentType.PaymentId = _Code;
-            return PaymentType;
+            return new EsirPaymentType { Id = PaymentType.Id, FiskalId = _FiscalId, Name = _Name, PaymentId = _Code };
         }
 
         void Submit() => MudDialog.Close(DialogResult.Ok(true));
@@ -190,10 +187,13 @@ namespace Esir.Client.Pages
 
         /// <summary>
         /// Async void is tolerable here only because Save and Update catch every exception, so
-        /// nothing escapes the callback.
+        /// nothing escapes the callback. Both close the dialog, so a second click while the
+        /// first call is pending is ignored.
         /// </summary>
         private async void SaveOrUpdate()
         {
+            if (_Saving) return;
+            _Saving = true;
             if (PaymentType == null) await Save();
             else await Update();
         }
