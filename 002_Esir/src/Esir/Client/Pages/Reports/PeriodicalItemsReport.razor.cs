@@ -214,7 +214,17 @@ namespace Esir.Client.Pages.Reports
             // The report is shown only when both ends of the range are set; the request below is
             // still sent either way.
             _ShowReport =  _PeriodicDate.DateTo.HasValue && _PeriodicDate.DateFrom.HasValue;
-            _periodicItemsReport = await ApiCalls.GetPeriodicItemsReport(_PeriodicDate);
+            // Clearing the previous range's items makes the page show the spinner meanwhile.
+            _periodicItemsReport = null;
+            try
+            {
+                _periodicItemsReport = await ApiCalls.GetPeriodicItemsReport(_PeriodicDate);
+            }
+            catch (Exception ex)
+            {
+                _ShowReport = false;
+                Alert.Add(ex.Message, Severity.Error);
+            }
             await InvokeAsync(StateHasChanged);
         }
     }
