@@ -250,8 +250,8 @@ namespace Esir.Client.Pages
                     _TaxRateGroups = _TaxRateGroups.OrderByDescending(x => x.ValidFrom).ToArray();
                     _CurrentRates = _TaxRateGroups.First();
                 }
-                // _Loading is cleared only on success; if there are no groups or the current group
-                // has no categories, the spinner stays on.
+                // Only a current group with categories counts as loaded; the spinner is cleared
+                // either way.
                 if (_TaxRateGroups.Length > 0 && _CurrentRates.TaxCategories.Length > 0)
                 {
                     taxRatesInDB = true;
@@ -259,8 +259,8 @@ namespace Esir.Client.Pages
                     // together with the success message.
                     StateHasChanged();
                     Snackbar.Add("Uspešno učitane poreske grupe.", Severity.Success);
-                    _Loading = false;
                 }
+                _Loading = false;
             }
             catch (Exception e)
             {
