@@ -95,7 +95,8 @@ namespace Esir.Client.Pages
             // Set before the read and cleared on every path below, including failures, so the
             // spinner never stays on. Without a re-render here it shows only once the method ends.
             IsUploading = true;
-            var file = e.File;
+            // The input allows several files; only the first is read.
+            var file = e.GetMultipleFiles(e.FileCount)[0];
             var contentType = file.ContentType;
             // Only an exact "text/csv" type is accepted. Browsers may report other types for .csv
             // files, and those are rejected here.
@@ -149,7 +150,14 @@ namespace Esir.Client.Pages
         }
         async void ExportCsv()
         {
-            await ApiCalls.ExportToCsv();
+            try
+            {
+                await ApiCalls.ExportToCsv();
+            }
+            catch (Exception exc)
+            {
+                Snackbar.Add(exc.Message, Severity.Error);
+            }
         }
 
         async void AddEsirItem()
