@@ -1285,16 +1285,16 @@ namespace Esir.Core
         /// </summary>
         public async Task<TaxRateGroup[]?> GetAndSaveTaxRates()
         {
-            var taxRateGroups = await GetSdcAllTaxRates();
+            var taxRateGroups = await GetSdcAllTaxRates() ?? [];
             var sdcCurrentTaxRates = await GetSdcCurrentTaxRates();
             
             if (sdcCurrentTaxRates is null)
             {
                 taxRateGroups = taxRateGroups.OrderByDescending(x => x.ValidFrom);
-                sdcCurrentTaxRates = taxRateGroups.First();
+                sdcCurrentTaxRates = taxRateGroups.FirstOrDefault();
             }
 
-            if (taxRateGroups.Any() && sdcCurrentTaxRates.TaxCategories.Length > 0)
+            if (taxRateGroups.Any() && sdcCurrentTaxRates?.TaxCategories.Length > 0)
             {
                 await UpdateTaxRateGroups(Mapper.Map(taxRateGroups.ToArray()));
             }

@@ -36,7 +36,7 @@ namespace Esir.Core
                 request.Content = new StringContent(printJson, Encoding.UTF8, "application/json");
             }
 
-            _Logger.LogDebug($"Document sent to printing service printer ({printDocument.PrinterName}) requested");
+            _Logger.LogDebug($"Document sent to printing service printer ({printDocument?.PrinterName}) requested");
             // An HTTP error status does not throw here; only a failed send or a timeout raises.
             await _HttpClient.SendAsync(request);
             _Logger.LogDebug($"Document sent to printing service printer response received");

@@ -101,7 +101,7 @@ namespace Esir.Core.Printer
         {
             if (esirInvoice.InvoiceType == InvoiceType.Copy && esirInvoice.TransactionType == TransactionType.Refund)
             {
-                return esirInvoice.Payment.Any(x => x.PaymentType == PaymentType.Cash);
+                return esirInvoice.Payment?.Any(x => x.PaymentType == PaymentType.Cash) == true;
             }
             return false;
         }

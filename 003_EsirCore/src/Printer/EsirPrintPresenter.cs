@@ -43,7 +43,7 @@ namespace Esir.Core.Printer
             _EsirReport = new EsirReportPrint();
             if (!String.IsNullOrEmpty(esirInvoiceReport.Cashier))
             {
-                _EsirReport.EsirReportTitle = string.Format($"{CASHIER_REPORT_TITLE}{esirInvoiceReport.Cashier} za period: {esirInvoiceReport.DateFrom.ToString("dd.MM.yyyy.")} do {esirInvoiceReport.DateTo.Value.ToString("dd.MM.yyyy.")}");
+                _EsirReport.EsirReportTitle = $"{CASHIER_REPORT_TITLE}{esirInvoiceReport.Cashier} za period: {esirInvoiceReport.DateFrom.ToString("dd.MM.yyyy.")} do {esirInvoiceReport.DateTo.Value.ToString("dd.MM.yyyy.")}";
             }
             else if (esirInvoiceReport.DateTo != null)
             {
@@ -87,7 +87,7 @@ namespace Esir.Core.Printer
             _EsirReport = new EsirReportPrint();
             if (!string.IsNullOrEmpty(esirInvoiceReport.Cashier))
             {
-                _EsirReport.EsirReportTitle = string.Format($"{CASHIER_REPORT_TITLE}{esirInvoiceReport.Cashier} za period: {esirInvoiceReport.PeriodicDate.DateFrom.Value.ToString("dd.MM.yyyy.")} do {esirInvoiceReport.PeriodicDate.DateTo.Value.ToString("dd.MM.yyyy.")}");
+                _EsirReport.EsirReportTitle = $"{CASHIER_REPORT_TITLE}{esirInvoiceReport.Cashier} za period: {esirInvoiceReport.PeriodicDate.DateFrom.Value.ToString("dd.MM.yyyy.")} do {esirInvoiceReport.PeriodicDate.DateTo.Value.ToString("dd.MM.yyyy.")}";
             }
             else if (esirInvoiceReport.PeriodicDate != null)
             {
