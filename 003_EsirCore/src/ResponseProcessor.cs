@@ -213,6 +213,8 @@ namespace Esir.Core
             var fileName = Path.GetFileNameWithoutExtension(fileForProcessing) + ".rsp";
             var fullPath = Path.Combine(settings.OutputFolder, fileName);
 
+            // The answer may be the first file in a new output folder.
+            Directory.CreateDirectory(settings.OutputFolder);
             File.WriteAllLines(fullPath, responseData);
         }
 

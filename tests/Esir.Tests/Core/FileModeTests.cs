@@ -80,7 +80,8 @@ public class FileModeTests
     [Fact]
     public void ResponsesMatchTheExpectedFiles()
     {
-        var settings = new EsirSettings { OutputFolder = Directory.CreateTempSubdirectory().FullName };
+        // The output folder does not exist yet: the first answer creates it.
+        var settings = new EsirSettings { OutputFolder = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Output") };
 
         ResponseProcessor.ProcessVerifyPinResponse("\"0100\"", "0001_verify_pin.req", settings);
         ResponseProcessor.ProcessGetStatusResponse(new EsirStatus { CardSerialNumber = "DEMO0001" }, "0002_get_status.req", settings);
