@@ -125,7 +125,7 @@ public partial class AddUpdatePaymentType
     bool Validate()
     {
         var err = "";
-        if (_Code == string.Empty || _Name == string.Empty || _FiscalId < 0)
+        if (string.IsNullOrEmpty(_Code) || string.IsNullOrEmpty(_Name) || _FiscalId < 0)
         {
             err += "Molim Vas popunite sva polja.";
             // Focus is not awaited, so Validate stays synchronous.
