@@ -70,8 +70,8 @@ namespace Esir.Client.Pages.Reports
         }
 
         /// <summary>
-        /// async void because EventCallback.Factory.Create takes a plain Action here; exceptions
-        /// from the API call are not observed by the caller.
+        /// async void because EventCallback.Factory.Create takes a plain Action here; the caller
+        /// observes no exception, so a failed API call is shown here.
         /// </summary>
         private async void PrintReport()
         {
@@ -80,7 +80,14 @@ namespace Esir.Client.Pages.Reports
             // header until the print call returns.
             _ShowReport = false;
 
-            await ApiCalls.PrintPeriodicReport(_PeriodicDate);
+            try
+            {
+                await ApiCalls.PrintPeriodicReport(_PeriodicDate);
+            }
+            catch (Exception ex)
+            {
+                Alert.Add(ex.Message, Severity.Error);
+            }
             _ShowReport = true;
             _IsLoading = false;
 
@@ -96,9 +103,17 @@ namespace Esir.Client.Pages.Reports
             _EsirInvoiceDetaildDailyReport = null;
             _IsLoading = true;
 
-            _EsirInvoiceDetaildDailyReport = await ApiCalls.GetDailyDetailedReport(CreateDetailedDailyReportRequest(_PeriodicDate));
+            try
+            {
+                _EsirInvoiceDetaildDailyReport = await ApiCalls.GetDailyDetailedReport(CreateDetailedDailyReportRequest(_PeriodicDate));
 
-            _ShowReport = true;
+                _ShowReport = true;
+            }
+            catch (Exception ex)
+            {
+                _ShowReport = false;
+                Alert.Add(ex.Message, Severity.Error);
+            }
             _IsLoading = false;
             await InvokeAsync(StateHasChanged);
         }

@@ -70,7 +70,14 @@ namespace Esir.Client.Pages.Reports
             _ShowReport = false;
 
             // .Value throws if the header left DateFrom null; it is set at construction.
-            await ApiCalls.PrintDailyReport(_Date.DateFrom.Value);
+            try
+            {
+                await ApiCalls.PrintDailyReport(_Date.DateFrom.Value);
+            }
+            catch (Exception ex)
+            {
+                Alert.Add(ex.Message, Severity.Error);
+            }
             _ShowReport = true;
             _IsLoading = false;
 
@@ -83,9 +90,18 @@ namespace Esir.Client.Pages.Reports
             _EsirInvoiceDetaildDailyReport = null;
             _IsLoading = true;
 
-            _EsirInvoiceDetaildDailyReport = await ApiCalls.GetDailyDetailedReport(CreateDetailedDailyReportRequest(_Date));
+            try
+            {
+                _EsirInvoiceDetaildDailyReport = await ApiCalls.GetDailyDetailedReport(CreateDetailedDailyReportRequest(_Date));
 
-            _ShowReport = true; _IsLoading = false;
+                _ShowReport = true;
+            }
+            catch (Exception ex)
+            {
+                _ShowReport = false;
+                Alert.Add(ex.Message, Severity.Error);
+            }
+            _IsLoading = false;
             await InvokeAsync(StateHasChanged);
         }
 
