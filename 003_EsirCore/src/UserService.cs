@@ -53,7 +53,8 @@ public class UserService : IUserService
             // A password still stored as an unsalted MD5 hash is stored salted from this login on.
             if (!user.Password.StartsWith(SaltedHashPrefix))
             {
-                await UpdateUser(new UserDTO { Id = user.Id, Username = user.Username, Name = user.Name, OperatorCode = user.OperatorCode, Active = user.Active, Role = user.Role, Password = appUser.Password });
+                user.Password = appUser.Password;
+                await UpdateUser(user);
             }
             return new AppUser
             {
@@ -106,9 +107,11 @@ public class UserService : IUserService
     private static string HashPassword(string password)
     {
         var salt = RandomNumberGenerator.GetBytes(16);
-        var hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100_000, HashAlgorithmName.SHA256, 32);
-        return SaltedHashPrefix + Convert.ToHexString(salt) + "$" + Convert.ToHexString(hash);
+        return SaltedHashPrefix + Convert.ToHexString(salt) + "$" + Convert.ToHexString(DeriveHash(password, salt));
     }
+
+    private static byte[] DeriveHash(string password, byte[] salt) =>
+        Rfc2898DeriveBytes.Pbkdf2(password, salt, 100_000, HashAlgorithmName.SHA256, 32);
 
     /// <summary>
     /// Checks a password against a stored salted hash, or against an unsalted MD5 hash stored before.
@@ -124,8 +127,7 @@ public class UserService : IUserService
             return storedHash == GenerateMD5Hash(password);
         }
         var parts = storedHash.Split('$');
-        var hash = Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromHexString(parts[1]), 100_000, HashAlgorithmName.SHA256, 32);
-        return CryptographicOperations.FixedTimeEquals(hash, Convert.FromHexString(parts[2]));
+        return CryptographicOperations.FixedTimeEquals(DeriveHash(password, Convert.FromHexString(parts[1])), Convert.FromHexString(parts[2]));
     }
 
     private string GenerateMD5Hash(string password)

@@ -1,7 +1,8 @@
 namespace Esir.Persistence.SQLite.Models;
 
 /// <summary>
-/// A stored user; Password holds the salted hash (or, for one set before, the MD5 hash as uppercase hex), Role is "admin" or "user".
+/// A stored user; Password holds the salted hash (or, for one set before, the MD5 hash as
+/// uppercase hex), Role is "admin" or "user".
 /// </summary>
 public class EsirUser
 {
